@@ -1,0 +1,13 @@
+namespace Draveren.Ecr
+{
+    public enum CodeSymbology
+    {
+        EAN13 = 0,
+        EAN8 = 1,
+        UPCA = 2,
+        UPCE = 3,
+        Code39 = 4,
+        Code128 = 5,
+        QR = 6,
+    };
+}

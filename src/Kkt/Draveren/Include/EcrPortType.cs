@@ -1,0 +1,8 @@
+namespace Draveren
+{
+    public enum EcrPortType : int
+    {
+        serial = 0,
+        udp = 1,
+    }
+}

@@ -1,0 +1,15 @@
+using Fs.Native;
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace Draveren
+{
+    [ComVisible(true)]
+    public interface IBeginReceiptParams
+    {
+        TaxationType Taxation { get; set; }
+        String CustomerAddress { get; set; }
+        String SenderAddress { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using Fs.Native;
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace Draveren
+{
+    [ComVisible(true)]
+    public interface IFiscalDocItemOA
+    {
+        int Position { get; }
+		void GetCost([MarshalAs(UnmanagedType.Currency)]out Decimal cost);
+        void AddAdjustment([MarshalAs(UnmanagedType.Currency)]Decimal Amount, String Description);
+		void AddInfo(String name, String value);
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace Draveren
+{
+    [ComVisible(true)]
+    public interface IFiscalDocOA : INonfiscalDocOA
+    {
+        void GetTotal([MarshalAs(UnmanagedType.Currency)]out Decimal total);
+
+        void AddInfo(string name, string value);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Draveren
+{
+    public interface IMessage
+    {
+		byte[] TLV { get; set; }
+	}
+}

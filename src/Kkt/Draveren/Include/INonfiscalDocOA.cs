@@ -1,0 +1,17 @@
+using System;
+using Draveren.Ecr;
+using Fs;
+using Fs.Native;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace Draveren
+{
+    [ComVisible(true)]
+    public interface INonfiscalDocOA
+    {
+        void AddTender (Native.CmdExecutor.TenderCode Code, [MarshalAs(UnmanagedType.Currency)] Decimal Amount);
+        void PrintText(string TextToPrint);
+        IFiscalRequisite Close(Byte cut);
+    }
+}

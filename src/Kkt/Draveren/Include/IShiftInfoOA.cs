@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace Draveren
+{
+    [ComVisible(true)]
+    public interface IShiftInfoOA
+    {
+        Boolean Opened { get; }
+        UInt16 Number { get; }
+        DateTime DT { get; }
+        uint LastDocNum { get; }
+        UInt16 DocCounter { get; }
+    }
+}

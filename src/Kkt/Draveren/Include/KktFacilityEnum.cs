@@ -1,0 +1,8 @@
+namespace Draveren
+{
+    internal enum KktFacilityEnum : int
+    {
+        AcknowledgeNotExpected = 0,
+        AcknowledgeExpected = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Fs.Native
+{
+    public interface IDocData
+    {
+        FsAnswer Abort();
+        FsAnswer Add(byte[] tlvList);
+    }
+}

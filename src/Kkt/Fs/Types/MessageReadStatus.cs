@@ -1,0 +1,9 @@
+using Draveren;
+
+namespace Fs.Native
+{
+    public enum MessageReadStatusType : byte
+    {
+        Idle, Reading
+    }
+}

@@ -1,0 +1,11 @@
+using Draveren.Ecr;
+
+namespace Draveren.Model
+{
+    #region OFD-Related messages
+    public class OfdMessageToKkt : IMessage
+    {
+        public byte[] TLV { get; set; }
+    }
+    #endregion
+}
