@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Fs.Native;
+using Fs.Native; using Draveren.Native;
 
 namespace Draveren.Model
 {
@@ -69,7 +69,7 @@ namespace Draveren.Model
         public RecipientData Recipient;
     }
 
-    public abstract class FiscalDocument : Native.IFiscalRequisite, ITlvDocument
+    public abstract class FiscalDocument : Fs.Native.IFiscalRequisite, ITlvDocument
     {
         internal UInt32 _ecrFfdVersion;
         internal CmdExecutor.DocBeginMode _beginFdMode;
@@ -120,15 +120,15 @@ namespace Draveren.Model
 
         #region Implementing interfaces
 
-        ushort Native.IFiscalRequisite.Number
+        ushort Fs.Native.IFiscalRequisite.Number
         {
             get { return 0; }
         }
-        UInt32 Native.IFiscalRequisite.FiscalNumber
+        UInt32 Fs.Native.IFiscalRequisite.FiscalNumber
         {
             get { return 0; }
         }
-        UInt32 Native.IFiscalRequisite.FiscalSignature
+        UInt32 Fs.Native.IFiscalRequisite.FiscalSignature
         {
             get { return 0; }
         }
@@ -239,18 +239,18 @@ namespace Draveren.Model
         }
         public RegDocument(RegChangeReason regChangeReason, RegistrationData rd)
         {
-            if (regChangeReason == Native.RegChangeReason.FS)
+            if (regChangeReason == Fs.Native.RegChangeReason.FS)
                 throw new ArgumentException("Для перерегистрации с заменой ФН используй другой constructor класса");
-            _registrationType = Native.RegistrationType.Change;
+            _registrationType = Fs.Native.RegistrationType.Change;
             _regChangeReason = regChangeReason;
             _regData = rd;
         }
         public RegDocument(RegChangeReasonEx regChangeReasonEx, RegistrationData rd)
         {
             if ((regChangeReasonEx & RegChangeReasonEx.Fs) != 0)
-                this._registrationType = Native.RegistrationType.ChangeFs;
+                this._registrationType = Fs.Native.RegistrationType.ChangeFs;
             else
-                this._registrationType = Native.RegistrationType.Change;
+                this._registrationType = Fs.Native.RegistrationType.Change;
             this._regChangeReasonEx = regChangeReasonEx;
             this._regData = rd;
         }
@@ -264,7 +264,7 @@ namespace Draveren.Model
 
         public override TLVTag DocTag
         {
-            get { return _registrationType == @RegistrationType.None ? TLVTag.DocReg : TLVTag.DocRegChange; }
+            get { return _registrationType == @RegistrationType.Create ? TLVTag.DocReg : TLVTag.DocRegChange; }
         }
 
         public override object DocEssential
@@ -298,9 +298,9 @@ namespace Draveren.Model
                 if (_registrationType == @RegistrationType.Change)
                 {
                     var nv = new List<TLVTag>(excl);
-                    if (_regChangeReason == Native.RegChangeReason.Ofd)
+                    if (_regChangeReason == Fs.Native.RegChangeReason.Ofd)
                         nv.AddRange(new TLVTag[] { TLVTag.OwnerName, TLVTag.LocationAddress });
-                    if (_regChangeReason == Native.RegChangeReason.Owner)
+                    if (_regChangeReason == Fs.Native.RegChangeReason.Owner)
                         nv.AddRange(new TLVTag[] { TLVTag.OfdTaxId });
                     return nv;
                 }

@@ -1,6 +1,6 @@
 using System;
 using Draveren.Ecr;
-using Fs.Native;
+using Fs.Native; using Draveren.Native;
 using Draveren.Model;
 
 namespace Draveren.OA {
@@ -27,7 +27,6 @@ namespace Draveren.OA {
             _corr = corr;
             _corrTotal = 0;
             _ctx = _corr;
-            _customer = new CustomerProxy(_rcpt);
         }
         IFiscalRequisite INonfiscalDocOA.Close(byte cut)
         {
@@ -116,7 +115,7 @@ namespace Draveren.OA {
                     _rcpt.AddInfo(name, value);
             });
         }
-        public void AddTender(Fs.Native.CmdExecutor.TenderCode Code, decimal Amount)
+        public void AddTender(Draveren.Native.CmdExecutor.TenderCode Code, decimal Amount)
         {
             _ctx.LoggedRun(() =>
             {
@@ -133,9 +132,9 @@ namespace Draveren.OA {
     }
     class CustomerProxy: ICustomerOA
     {
-        private readonly Receipt _host;
+        private readonly Draveren.Ecr.Receipt _host;
 
-        public CustomerProxy(Receipt host)
+        public CustomerProxy(Draveren.Ecr.Receipt host)
         {
             if (host == null) throw new ArgumentNullException();
             _host = host;

@@ -19,7 +19,7 @@ namespace Draveren.Model
         /// </param>
         public CorrectionDocument(bool notForm)
         {
-            _docTag = notForm ? TLVTag.CorrectionReceipt_NotForm : TLVTag.CorrectionReceipt_Form;
+            _docTag = notForm ? TLVTag.DocReceiptCorrection : TLVTag.DocFormCorrection;
         }
 
         public override TLVTag DocTag

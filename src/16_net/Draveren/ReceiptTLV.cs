@@ -131,7 +131,7 @@ namespace Draveren.Model
         {
             get
             {
-                return Native.Encoding;
+                return Draveren.Native.CmdExecutor.Encoding;
             }
         }
 

@@ -8,7 +8,7 @@ using System.Xml;
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Native = Draveren.Ecr.Native;
+using Native = Draveren.Native;
 
 namespace Draveren.OneC
 {
@@ -569,7 +569,7 @@ namespace Draveren.OneC
                     Receipt rc = ecr.Shift.BeginReceipt(new EcrOperator(par.CashierName)
                     {
                         TaxId = par.CashierTaxId
-                    }, paymentType, new { receiptSubject, recipient, senderFrom } );
+                    }, paymentType, new { Taxation = receiptSubject, CustomerAddress = recipient, SenderAddress = senderFrom } );
 
                     if (!string.IsNullOrEmpty(par.AdditionalAttribute))
                     {

@@ -39,7 +39,7 @@ namespace Draveren.Ecr
                     Price = value2,
                     Quantity = Math.Abs(quantity),
                     Cost = num,
-                    Disposition = (Math.Sign(quantity) > 0 ? EntryDisposition.Added : EntryDisposition.Returned)
+                    Disposition = (Math.Sign(quantity) > 0 ? EntryDisposition.Added : EntryDisposition.Storno)
                 };
                 switch (vatCode)
                 {

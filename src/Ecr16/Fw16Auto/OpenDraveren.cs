@@ -1,4 +1,3 @@
-using Draveren.Json;
 using Draveren.Remoting;
 using System;
 using System.IO;
@@ -197,7 +196,7 @@ namespace Draveren.Automation
         }
     }
 
-    [Cmdlet(VerbsData.Write, "Fw16Pictures")]
+    [Cmdlet(VerbsCommunications.Write, "Fw16Pictures")]
     public class WriteFw16Pictures : Cmdlet
     {
         [Parameter(Mandatory = true, ValueFromPipeline = true)]

@@ -64,7 +64,7 @@ namespace Draveren.Ecr
 
 		protected virtual void _fillModel()
 		{
-			var isReg = (Ecr.Info.EcrStatus & Fs.Native.CmdExecutor.Status.Registred) != 0;
+			var isReg = (Ecr.Info.EcrStatus & Draveren.Native.CmdExecutor.Status.Registred) != 0;
 
 			if (!isReg)
 			{

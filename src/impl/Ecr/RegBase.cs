@@ -237,7 +237,7 @@ namespace Draveren.Ecr
 		{
 			get
 			{
-				return GetRegChangeReasonsEx() | (_regType == RegistrationType.ChangeFs ? RegChangeReasonEx.ChangeFs : 0);
+				return GetRegChangeReasonsEx() | (_regType == RegistrationType.ChangeFs ? RegChangeReasonEx.Fs : 0);
 			}
 		}
 

@@ -1,6 +1,6 @@
 using System;
 using Draveren.Model;
-using Fs.Native;
+using Fs.Native; using Draveren.Native;
 
 namespace Draveren.Ecr
 {

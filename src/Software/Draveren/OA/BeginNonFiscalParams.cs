@@ -1,4 +1,4 @@
-using Native;
+using Draveren.Native;
 using System.Runtime.InteropServices;
 
 namespace Draveren.OA

@@ -1,5 +1,5 @@
 using Draveren.Ecr;
-using Native;
+using Draveren.Native;
 using System.ComponentModel;
 using M = Draveren.Model;
 

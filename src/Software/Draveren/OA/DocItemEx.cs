@@ -61,7 +61,7 @@ namespace Draveren.OA
             _entry.Transfer = new TransferInfo()
             {
                 Kind = _transferProxy.Agent.Kind,
-                BankAgent = (_transferProxy.Agent.Kind == AgentType.Bank || _transferProxy.Agent.Kind == AgentType.Bank)
+                BankAgent = (_transferProxy.Agent.Kind == AgentType.Bank || _transferProxy.Agent.Kind == AgentType.BankSub)
                     ?
                     new TransferInfo.BankAgentInfo()
                     {

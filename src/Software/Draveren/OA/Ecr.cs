@@ -1,10 +1,10 @@
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Native;
+using Draveren.Native;
 using System;
 using System.Runtime.InteropServices;
-using static Native.CmdExecutor;
+using static Draveren.Native.CmdExecutor;
 
 namespace Draveren.OA
 {
@@ -166,12 +166,12 @@ namespace Draveren.OA
 
         public IFiscalDocWithItemsOA BeginSale(object optionalRequisites = null)
         {
-            return _ecr.Context.LoggedRun(() => new Receipt(_ecr.Shift.BeginReceipt(_ecrOperator, Draveren.Model.ReceiptKind.Sell, optionalRequisites), _ecr));
+            return _ecr.Context.LoggedRun(() => new Receipt(_ecr.Shift.BeginReceipt(_ecrOperator, Draveren.Model.ReceiptKind.Income, optionalRequisites), _ecr));
         }
 
         public IFiscalDocWithItemsOA BeginReturn(object optionalRequisites = null)
         {
-            return _ecr.Context.LoggedRun(() => new Receipt(_ecr.Shift.BeginReceipt(_ecrOperator, Draveren.Model.ReceiptKind.Return, optionalRequisites), _ecr));
+            return _ecr.Context.LoggedRun(() => new Receipt(_ecr.Shift.BeginReceipt(_ecrOperator, Draveren.Model.ReceiptKind.IncomeBack, optionalRequisites), _ecr));
         }
     
         public IFiscalDocWithItemsOA BeginCorr(IBeginCorrParams reason, object optionalRequisites = null)

@@ -1,9 +1,9 @@
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Native;
+using Draveren.Native;
 using System;
-using ParameterCode = Native.CmdExecutor.ParameterCode;
+using ParameterCode = Draveren.Native.CmdExecutor.ParameterCode;
 
 namespace Draveren.OA
 {

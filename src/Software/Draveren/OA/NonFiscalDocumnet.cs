@@ -1,6 +1,6 @@
 using Draveren.Ecr;
 using Draveren.Model;
-using Native;
+using Draveren.Native;
 
 namespace Draveren.OA
 {

@@ -1,7 +1,7 @@
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Native;
+using Draveren.Native;
 
 namespace Draveren.OA
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Fs.Native;
 using System;
 using Draveren.Model;
-using Draveren.Ecr.Native;
+using Draveren.Native;
 
 namespace Draveren.Ecr
 {

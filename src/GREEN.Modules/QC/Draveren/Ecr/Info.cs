@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Draveren.Ecr.Native;
+using Draveren.Native;
 using Draveren.Model;
 using Fs.Native;
 

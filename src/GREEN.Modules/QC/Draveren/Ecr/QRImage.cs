@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Draveren.Ecr.Native;
+using Draveren.Native;
 using System.IO.Ports;
 using Draveren.Model;
 

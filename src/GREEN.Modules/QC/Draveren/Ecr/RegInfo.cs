@@ -1,5 +1,5 @@
 using System;
-using Draveren.Ecr.Native;
+using Draveren.Native;
 using Draveren.Model;
 using Fs.Native;
 

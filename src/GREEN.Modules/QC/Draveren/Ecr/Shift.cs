@@ -1,4 +1,4 @@
-using Draveren.Ecr.Native;
+using Draveren.Native;
 using Draveren.Model;
 using Fs.Native;
 

@@ -1,0 +1,6 @@
+namespace Draveren.OneC
+{
+    public delegate void InitEventHandler();
+
+    public delegate void DoneEventHandler();
+}

@@ -1,0 +1,8 @@
+namespace Draveren
+{
+    public class TlvAndSource
+    {
+        public byte[] Bytes;
+        public object Source;
+    }
+}

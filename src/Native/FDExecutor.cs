@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using Draveren.Model;
+using Fs.Native;
+
+namespace Draveren.Native
+{
+    /// <summary>Формирование фискальных документов в ФН</summary>
+    public class FDExecutor : IFiscalStorage
+    {
+        private readonly EcrCtrl _ecr;
+        private readonly object _critical = new object();
+
+        internal FDExecutor(EcrCtrl ecr)
+        {
+            _ecr = ecr;
+        }
+
+        private FsDirect Fs { get { return _ecr.Draveren.FsDirect; } }
+
+        public void Open() { }
+        public void Close() { }
+        public void CriticalEnter() { System.Threading.Monitor.Enter(_critical); }
+        public void CriticalExit() { System.Threading.Monitor.Exit(_critical); }
+
+        /// <summary>Формирует документ в ФН по его тегу: начало, TLV документа, завершение; печатает его</summary>
+        public IFiscalRequisite AddDocument(ITlvDocument document)
+        {
+            CriticalEnter();
+            try
+            {
+                var model = (FiscalDocument)document;
+                model._ecrFfdVersion = _ecr.Info.FfdVersion;
+                object essential = model.DocEssential;
+                FsAnswer begin;
+                switch (model.DocTag)
+                {
+                    case TLVTag.DocReg:
+                    case TLVTag.DocRegChange:
+                        var regType = ((RegDocument)model).RegistrationType;
+                        begin = model._ecrFfdVersion < 3 ? Fs.BeginRegistration(regType) : Fs.BeginRegistrationEx(regType);
+                        break;
+                    case TLVTag.DocRegClose:
+                        begin = Fs.BeginClose();
+                        break;
+                    case TLVTag.DocOpenShift:
+                        begin = Fs.BeginOpenShift((DateTime)essential);
+                        break;
+                    case TLVTag.DocCloseShift:
+                        begin = Fs.BeginCloseShift((DateTime)essential);
+                        break;
+                    case TLVTag.DocReport:
+                        begin = Fs.BeginReport((DateTime)essential);
+                        break;
+                    case TLVTag.DocReceiptCorrection:
+                    case TLVTag.DocFormCorrection:
+                        begin = Fs.BeginCorrection(model.DT);
+                        break;
+                    default:
+                        throw new EcrException(string.Format("Документ [{0}] не формируется в ФН этой командой", Utils.EnumDescription(model.DocTag)));
+                }
+                Check(begin);
+
+                IFiscalRequisite result;
+                try
+                {
+                    AddTlv(model);
+                    result = End(model, essential);
+                }
+                catch
+                {
+                    Fs.Abort();
+                    throw;
+                }
+                Print(model, essential, result);
+                return result;
+            }
+            finally
+            {
+                CriticalExit();
+            }
+        }
+
+        /// <summary>Передаёт в ФН TLV чека перед его завершением</summary>
+        internal void _addFD(FiscalDocument model)
+        {
+            model._ecrFfdVersion = _ecr.Info.FfdVersion;
+            AddTlv(model);
+        }
+
+        private void AddTlv(FiscalDocument model)
+        {
+            foreach (TlvAndSource tlv in ((ITlvDocument)model).TlvList)
+                if (tlv.Bytes.Length > 0)
+                    Check(Fs.Add(tlv.Bytes));
+        }
+
+        private IFiscalRequisite End(FiscalDocument model, object essential)
+        {
+            FdRequisiteBase regReq;
+            FdRequisite req;
+            switch (model.DocTag)
+            {
+                case TLVTag.DocReg:
+                case TLVTag.DocRegChange:
+                    if (essential is RegChangeDataEx)
+                        Check(Fs.EndRegChangeEx(CompleteEx((RegChangeDataEx)essential, (RegDocument)model), out regReq));
+                    else if (essential is RegChangeData)
+                        Check(Fs.EndRegChange((RegChangeData)essential, out regReq));
+                    else
+                        Check(Fs.EndRegistration((RegistrationData)essential, out regReq));
+                    return regReq;
+                case TLVTag.DocRegClose:
+                    Check(Fs.EndClose((CloseData)essential, out regReq));
+                    return regReq;
+                case TLVTag.DocOpenShift:
+                    Check(Fs.EndOpenShift(out req));
+                    return req;
+                case TLVTag.DocCloseShift:
+                    Check(Fs.EndCloseShift(out req));
+                    return req;
+                case TLVTag.DocReport:
+                    ReportRequisite report;
+                    Check(Fs.EndReport(out report));
+                    return report.Base;
+                default:
+                    Check(Fs.EndReceipt((ReceiptData)essential, out req));
+                    return req;
+            }
+        }
+
+        // Данные ФН-1.1, которых нет в RegistrationData
+        private static RegChangeDataEx CompleteEx(RegChangeDataEx data, RegDocument model)
+        {
+            data.Base.OfdTaxId = model.OfdTaxId ?? string.Empty;
+            data.Base.ModeEx = (model.RegModeExcise ? RegModeExType.Excise : 0)
+                | (model.RegModeGambling ? RegModeExType.Gambling : 0)
+                | (model.RegModeLotery ? RegModeExType.Lotery : 0)
+                | (model.AutomatRemotePrinter ? RegModeExType.AutomatRemotePrinter : 0);
+            return data;
+        }
+
+        private void Print(FiscalDocument model, object essential, IFiscalRequisite requisite)
+        {
+            if ((model._beginFdMode & CmdExecutor.DocBeginMode.NoPrint) != 0)
+                return;
+            var lines = new List<string>();
+            if (model is RegDocument)
+                lines.Add(essential.ToString());
+            foreach (TlvAndSource tlv in ((ITlvDocument)model).TlvList)
+                if (tlv.Bytes.Length > 0)
+                    lines.AddRange(new TLVWrapper<TLVTag>(tlv.Bytes).ToStringArray());
+            lines.Add(string.Format("ФН {0} ФД {1} ФП {2}", model.FsId, requisite.FiscalNumber, requisite.FiscalSignature));
+
+            _ecr.Commands.CmdNFDocOpen(CmdExecutor.NFDocType.ServiceDoc, true, model.Title);
+            foreach (string line in lines)
+                _ecr.Commands.CmdPrintText(CmdExecutor.PrintTextMode.Regular, line);
+            _ecr.Commands.CmdNFDocClose(CmdExecutor.DocEndMode.Default);
+        }
+
+        private static void Check(FsAnswer answer)
+        {
+            if (answer != FsAnswer.Success)
+                throw new EcrException(Utils.EnumDescription(answer));
+        }
+
+        public bool GetPending(out byte[] container, out uint fdNumber) { throw new NotSupportedException(); }
+        public IMessage PutAcknowledge(uint fdNumber, byte[] container) { throw new NotSupportedException(); }
+
+        public string SerialNumber { get { return _ecr.Info.FsId; } }
+        public bool OfdConnected { set { throw new NotSupportedException(); } }
+    }
+}
