@@ -19,17 +19,76 @@ namespace Draveren.Ecr
         public Cliche Footer { get; private set; }
         public int DefaultFontIndex { get { return 0; } }
 
-        public Register BeginRegistration(EcrOperator operat) { throw new NotImplementedException("Step 3"); }
-        public RegChange BeginRegChange(EcrOperator operat) { throw new NotImplementedException("Step 3"); }
-        public Register BeginChangeFs(EcrOperator operat) { throw new NotImplementedException("Step 3"); }
-        public CloseFs BeginCloseFs(EcrOperator operat) { throw new NotImplementedException("Step 3"); }
-        public ReportFs BeginReportFs(string operatorName) { throw new NotImplementedException("Step 3"); }
+        /// <summary>Начать отчёт о регистрации ККТ</summary>
+        public Register BeginRegistration(EcrOperator operat)
+        {
+            return LoggedRun(() => new Register(Ecr, operat, RegistrationType.Create));
+        }
+        /// <summary>Начать отчёт об изменении параметров регистрации (без замены ФН)</summary>
+        public RegChange BeginRegChange(EcrOperator operat)
+        {
+            return LoggedRun(() => new RegChange(Ecr, operat));
+        }
+        /// <summary>Начать отчёт об изменении параметров регистрации в связи с заменой ФН</summary>
+        public Register BeginChangeFs(EcrOperator operat)
+        {
+            return LoggedRun(() => new Register(Ecr, operat, RegistrationType.ChangeFs));
+        }
+        /// <summary>Начать отчёт о закрытии ФН</summary>
+        public CloseFs BeginCloseFs(EcrOperator operat)
+        {
+            return LoggedRun(() => new CloseFs(Ecr, operat));
+        }
+        /// <summary>Начать отчёт о текущем состоянии расчетов</summary>
+        public ReportFs BeginReportFs(string operatorName)
+        {
+            return LoggedRun(() => new ReportFs(Ecr, new EcrOperator(operatorName)));
+        }
 
-        public void AbortDoc(CmdExecutor.DocEndMode mode = CmdExecutor.DocEndMode.Default) { throw new NotImplementedException("Step 2"); }
-        public string GetParameter(CmdExecutor.ParameterCode code) { throw new NotImplementedException("Step 2"); }
-        public void SetParameter(CmdExecutor.ParameterCode code, string value) { throw new NotImplementedException("Step 2"); }
-        public void SetTender(byte index, CmdExecutor.TenderInfo info) { throw new NotImplementedException("Step 2"); }
-        public void LoadPictures(string[] filePaths) { throw new NotImplementedException("Step 2"); }
+        /// <summary>Отмена открытого документа</summary>
+        public void AbortDoc(CmdExecutor.DocEndMode mode = CmdExecutor.DocEndMode.Default)
+        {
+            LoggedRun(delegate { Commands.CmdDocAbort(mode); });
+        }
+
+        /// <summary>Значение параметра ККТ</summary>
+        public string GetParameter(CmdExecutor.ParameterCode code)
+        {
+            return LoggedRun<string>(delegate { return Commands.CmdGetParam(code); });
+        }
+
+        /// <summary>Установка параметра ККТ</summary>
+        public void SetParameter(CmdExecutor.ParameterCode code, string value)
+        {
+            LoggedRun(delegate { Commands.CmdSetParam(code, value); });
+        }
+
+        /// <summary>Установка платёжного средства</summary>
+        public void SetTender(byte index, CmdExecutor.TenderInfo info)
+        {
+            LoggedRun(delegate
+            {
+                Commands.CmdSetTender(index, info);
+                Ecr.Info.UpdateTenderList();
+            });
+        }
+
+        /// <summary>Загрузка картинок (bmp, png, pim) в память принтера; те же данные, что уже загружены в эту ККТ, не загружаются</summary>
+        public void LoadPictures(string[] filePaths)
+        {
+            LoggedRun(delegate
+            {
+                byte[] data = new PictureUtilite(Ecr.LogPos).BuildPicturesData(filePaths, Ecr.Draveren.FV.HwType == 8 ? 384 : 576);
+                string cacheFileName;
+                if (!PicturesLoader.IsEcrCacheDirty(Ecr.Info.EcrInfo.Id, data, out cacheFileName))
+                {
+                    Ecr.LogPos.Trace("Картинки уже загружены в ККТ", EcrCtrlConfig.LogLevel.general);
+                    return;
+                }
+                Commands.CmdLoadLogo(data);
+                PicturesLoader.SaveCache(data, cacheFileName);
+            });
+        }
     }
 
     /// <summary>Клише: заголовок или подвал документа</summary>
@@ -42,7 +101,14 @@ namespace Draveren.Ecr
             _header = header;
         }
 
-        public void SetText(string text) { throw new NotImplementedException("Step 2"); }
-        public void Print(CmdExecutor.DocEndMode mode) { throw new NotImplementedException("Step 2"); }
+        public void SetText(string text)
+        {
+            LoggedRun(delegate { Commands.CmdSetCliche(_header, text); });
+        }
+
+        public void Print(CmdExecutor.DocEndMode mode)
+        {
+            LoggedRun(delegate { Commands.CmdPrintCliche(_header, mode); });
+        }
     }
 }

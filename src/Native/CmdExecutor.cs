@@ -223,8 +223,6 @@ namespace Draveren.Native
             };
         }
 
-        public Draveren.Ecr.RegInfo CmdGetRegInfo() { throw new NotImplementedException("Step 3"); }
-
         /// <summary>Текст заголовка (header = true) или подвала документа</summary>
         public void CmdSetCliche(bool header, string text)
         {
@@ -311,7 +309,7 @@ namespace Draveren.Native
             return rc;
         }
 
-        /// <summary>Запрос ФН без параметров; ответ ФН разбирается в result, ответ ФН с ошибкой - RetCodeException</summary>
+        /// <summary>Запрос ФН без параметров; ответ ФН разбирается в result (поля - в журнал данных), ответ ФН с ошибкой - RetCodeException</summary>
         private T FsRead<T>(FsCmd cmd, T result)
         {
             byte[] answer;
@@ -320,7 +318,7 @@ namespace Draveren.Native
                 throw new RetCodeException(cmd, (int)rc);
             var sd = new FsSessionData();
             new DataReader(new MemoryStream(answer)).ReadTo(result, sd);
-            LogPos.Trace(string.Format("ФН {0}: {1}{2}{3}", cmd, rc, Environment.NewLine, sd), EcrCtrlConfig.LogLevel.verbose);
+            LogPos.Trace(answer, string.Format("ФН {0}: {1}{2}{3}", cmd, rc, Environment.NewLine, sd));
             return result;
         }
 

@@ -153,8 +153,7 @@ namespace Draveren.Native
             lines.Add(string.Format("ФН {0} ФД {1} ФП {2}", model.FsId, requisite.FiscalNumber, requisite.FiscalSignature));
 
             _ecr.Commands.CmdNFDocOpen(CmdExecutor.NFDocType.ServiceDoc, true, model.Title);
-            foreach (string line in lines)
-                _ecr.Commands.CmdPrintText(CmdExecutor.PrintTextMode.Regular, line);
+            _ecr.Draveren.PrtDirect.SendAdjustedText(string.Join("\n", lines), _ecr.Service.DefaultFontIndex);
             _ecr.Commands.CmdNFDocClose(CmdExecutor.DocEndMode.Default);
         }
 

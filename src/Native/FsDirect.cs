@@ -36,9 +36,8 @@ namespace Draveren.Native
             byte[] reply;
             FsAnswer rc = _commands.CmdFsExchange(cmd, request.ToArray(), out reply);
             if (rc == FsAnswer.Success && answer != null)
-                new DataReader(new MemoryStream(reply ?? new byte[0])).ReadTo(answer, sd);
-            if (_commands.LogPos != null)
-                _commands.LogPos.Trace(string.Format("ФН {0}: {1}{2}{3}", cmd, rc, Environment.NewLine, sd), EcrCtrlConfig.LogLevel.verbose);
+                new DataReader(new MemoryStream(reply)).ReadTo(answer, sd);
+            _commands.LogPos.Trace(reply, string.Format("ФН {0}: {1}{2}{3}", cmd, rc, Environment.NewLine, sd));
             return rc;
         }
 

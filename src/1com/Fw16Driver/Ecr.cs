@@ -907,7 +907,7 @@ namespace Draveren.OneC
                 ecr.Trace(documentPackage);
 
                 var input = XS.Deser<DocumentPackage>(documentPackage);
-                var doc = ecr.Shift.BeginNonFiscal(Native.CmdExecutor.NFDocType.ServiceDoc);
+                var doc = ecr.Shift.BeginNonFiscal(Native.CmdExecutor.NFDocType.Report);
                 foreach (var item in input.Positions)
                 {
                     if (item is TextPostion)

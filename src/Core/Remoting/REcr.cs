@@ -1,46 +1,68 @@
 using System;
+using Draveren.Native;
 
 namespace Draveren.Remoting
 {
+    /// <summary>ККТ для PowerShell и удалённых клиентов (.NET Remoting)</summary>
     public class REcr : MarshalByRefObject
     {
         internal WeakReference _wecr;
+        /// <summary>Держит ККТ, пока открыта: кроме REcr её никто не держит (Fw16Getter хранит только REcr)</summary>
+        private readonly EcrCtrl _ecr;
         private readonly string _id;
 
         public REcr(EcrCtrl ecr, string id)
         {
+            _ecr = ecr;
             _wecr = new WeakReference(ecr);
             _id = id;
         }
 
+        /// <summary>Заводской номер ККТ</summary>
         public string ConnectionId
         {
             get { return _id; }
         }
 
+        internal EcrCtrl Ecr
+        {
+            get { return _ecr; }
+        }
+
         public string GetParameter(uint index)
         {
-            throw new NotImplementedException("Step 7");
+            return _ecr.Service.GetParameter((CmdExecutor.ParameterCode)index);
         }
 
         public void SetParameter(uint index, string value)
         {
-            throw new NotImplementedException("Step 7");
+            _ecr.Service.SetParameter((CmdExecutor.ParameterCode)index, value);
         }
 
+        /// <summary>Загрузка подготовленных данных картинок (PictureUtilite.BuildPicturesData)</summary>
         public void LoadPictures(byte[] data)
         {
-            throw new NotImplementedException("Step 7");
+            _ecr.Context.LoggedRun(() => _ecr.Commands.CmdLoadLogo(data));
         }
 
         public void SetClicheText(string text, bool header, bool print)
         {
-            throw new NotImplementedException("Step 7");
+            var cliche = header ? _ecr.Service.Header : _ecr.Service.Footer;
+            cliche.SetText(text);
+            if (print)
+                cliche.Print(CmdExecutor.DocEndMode.Default);
         }
 
+        /// <summary>Повторное подключение по тому же порту (после обновления ПО)</summary>
         public void Reconnect()
         {
-            throw new NotImplementedException("Step 7");
+            _ecr.Init(_ecr.Commands.Connection);
+        }
+
+        /// <summary>Объект живёт, пока жив процесс (без аренды Remoting)</summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
         public override string ToString()

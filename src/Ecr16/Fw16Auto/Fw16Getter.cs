@@ -78,6 +78,10 @@ namespace Draveren.Automation
                     throw;
                 }
             }
+            catch (RemotingException e) when (e.Message == "Connection refused")   // Mono
+            {
+                return new REcr[0];
+            }
 
             try
             {

@@ -1,0 +1,32 @@
+namespace Draveren.Native
+{
+    public partial class CmdExecutor
+    {
+        /// <summary>Размер части образа ПО в одной команде FwUpload</summary>
+        internal const int FwChunkSize = 4096;
+
+        /// <summary>Строка подключения порта ККТ</summary>
+        internal string Connection { get { return _port.Connection; } }
+
+        /// <summary>Часть образа ПО: count байт image с позиции offset</summary>
+        public void CmdFwUpload(byte index, int fwType, int fwBuild, byte[] image, int offset, int count)
+        {
+            Run(EcrCommand.FwUpload, w =>
+            {
+                w.Write(index);
+                w.Write((ushort)fwType);
+                w.Write((ushort)fwBuild);
+                w.Write((uint)image.Length);
+                w.Write((uint)offset);
+                w.Write((ushort)count);
+                w.Write(image, offset, count);
+            });
+        }
+
+        /// <summary>Перезапуск ККТ</summary>
+        public void CmdReset()
+        {
+            Run(EcrCommand.Reset);
+        }
+    }
+}
