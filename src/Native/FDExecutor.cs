@@ -61,19 +61,19 @@ namespace Draveren.Native
                 }
                 Check(begin);
 
-                IFiscalRequisite result;
+                object answer;
                 try
                 {
                     AddTlv(model);
-                    result = End(model, essential);
+                    answer = End(model, essential);
                 }
                 catch
                 {
                     Fs.Abort();
                     throw;
                 }
-                Print(model, essential, result);
-                return result;
+                Print(model, essential, answer);
+                return Requisite(answer);
             }
             finally
             {
@@ -95,7 +95,8 @@ namespace Draveren.Native
                     Check(Fs.Add(tlv.Bytes));
         }
 
-        private IFiscalRequisite End(FiscalDocument model, object essential)
+        /// <summary>Завершает документ в ФН, возвращает ответ ФН</summary>
+        private object End(FiscalDocument model, object essential)
         {
             FdRequisiteBase regReq;
             FdRequisite req;
@@ -122,7 +123,7 @@ namespace Draveren.Native
                 case TLVTag.DocReport:
                     ReportRequisite report;
                     Check(Fs.EndReport(out report));
-                    return report.Base;
+                    return report;
                 default:
                     Check(Fs.EndReceipt((ReceiptData)essential, out req));
                     return req;
@@ -140,7 +141,7 @@ namespace Draveren.Native
             return data;
         }
 
-        private void Print(FiscalDocument model, object essential, IFiscalRequisite requisite)
+        private void Print(FiscalDocument model, object essential, object answer)
         {
             if ((model._beginFdMode & CmdExecutor.DocBeginMode.NoPrint) != 0)
                 return;
@@ -150,11 +151,22 @@ namespace Draveren.Native
             foreach (TlvAndSource tlv in ((ITlvDocument)model).TlvList)
                 if (tlv.Bytes.Length > 0)
                     lines.AddRange(new TLVWrapper<TLVTag>(tlv.Bytes).ToStringArray());
+            var report = answer as ReportRequisite;
+            if (report != null)
+                lines.Add(string.Format("Непереданных ФД: {0}, первый от {1:d}", report.NoAckCounter, report.FirstNoAckDate));
+            if (model is ShiftOpenDocument || model is ShiftCloseDocument)
+                lines.Add(string.Format("Смена № {0}", ((FdRequisite)answer).Number));
+            IFiscalRequisite requisite = Requisite(answer);
             lines.Add(string.Format("ФН {0} ФД {1} ФП {2}", model.FsId, requisite.FiscalNumber, requisite.FiscalSignature));
 
-            _ecr.Commands.CmdNFDocOpen(CmdExecutor.NFDocType.ServiceDoc, true, model.Title);
+            _ecr.Commands.CmdNFDocOpen(CmdExecutor.NFDocType.ServiceDoc, true, Utils.EnumDescription(model.DocTag));
             _ecr.Draveren.PrtDirect.SendAdjustedText(string.Join("\n", lines), _ecr.Service.DefaultFontIndex);
             _ecr.Commands.CmdNFDocClose(CmdExecutor.DocEndMode.Default);
+        }
+
+        private static IFiscalRequisite Requisite(object answer)
+        {
+            return answer as IFiscalRequisite ?? ((ReportRequisite)answer).Base;
         }
 
         private static void Check(FsAnswer answer)

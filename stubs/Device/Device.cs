@@ -75,11 +75,20 @@ namespace Stand
         }
         NfDoc _doc;
 
-        public readonly Fn Fn;
+        public Fn Fn { get; private set; }
+        /// <summary>Регистрация ККТ: итоги последней регистрации в ФН (сохраняются и после замены ФН)</summary>
+        Fn.Registration _registration;
 
         public Device()
         {
-            Fn = new Fn(() => Clock);
+            Fn = new Fn(() => Clock, "9999078900012345");
+        }
+
+        /// <summary>Замена ФН оператором: новый ФН, готовый к регистрации</summary>
+        public void ReplaceFn()
+        {
+            Fn = new Fn(() => Clock, (long.Parse(Fn.Id) + 1).ToString());
+            Console.Error.WriteLine("Установлен ФН № {0}", Fn.Id);
         }
 
         /// <summary>DATA запроса -> DATA ответа (код возврата + данные)</summary>
@@ -241,6 +250,25 @@ namespace Stand
                         byte[] answer;
                         w.Write(Fn.Exchange(fsCmd, r.ReadBytes((int)(r.BaseStream.Length - r.BaseStream.Position)), out answer));
                         w.Write(answer);
+                        if (Fn.Current != null)
+                            _registration = Fn.Current;
+                    }
+                    break;
+                case EcrCommand.GetRegInfo:
+                    {
+                        if (_registration == null)
+                            throw new DeviceException(Rc.WrongState);
+                        byte[] tlv = _registration.Tlv;
+                        var reg = new MemoryStream();
+                        reg.Write(_registration.Data, 0, _registration.Data.Length);
+                        reg.Write(BitConverter.GetBytes(_registration.Number), 0, 4);
+                        reg.Write(BitConverter.GetBytes(_registration.Sign), 0, 4);
+                        WriteBytes(w, reg.ToArray());
+                        w.Write(Fn.ModeExt(tlv));
+                        WriteBytes(w, tlv);
+                        WriteStr(w, Fn.OwnerName(tlv));
+                        WriteStr(w, Fn.OfdTaxId(tlv));
+                        WriteStr(w, Fn.Address(tlv));
                     }
                     break;
                 default:
@@ -251,7 +279,7 @@ namespace Stand
         uint Status()
         {
             uint status = ClockSet | IdSet;
-            if (Fn.Registered) status |= Registred;
+            if (_registration != null) status |= Registred;
             if (Fn.ShiftOpened) status |= ShiftOpened;
             if (Fn.ShiftOpened && Clock - Fn.ShiftOpenTime > TimeSpan.FromHours(24)) status |= ShiftOver;
             if (Fn.DocumentOpened) status |= FDocOpened;
@@ -436,7 +464,8 @@ namespace Stand
         // Раскладка данных EcrCommand: str = длина(2) + cp866, dt = ГГ ММ ДД чч мм сс, amt = копейки (8), bytes = длина(2) + байты
         static string ReadStr(BinaryReader r) { return Cp866.GetString(ReadBytes(r)); }
         static byte[] ReadBytes(BinaryReader r) { int len = r.ReadUInt16(); return Check(r.ReadBytes(len), b => b.Length == len); }
-        static void WriteStr(BinaryWriter w, string s) { byte[] b = Cp866.GetBytes(s); w.Write((ushort)b.Length); w.Write(b); }
+        static void WriteStr(BinaryWriter w, string s) { WriteBytes(w, Cp866.GetBytes(s)); }
+        static void WriteBytes(BinaryWriter w, byte[] b) { w.Write((ushort)b.Length); w.Write(b); }
         static decimal ReadAmt(BinaryReader r) { return r.ReadInt64() / 100m; }
         static void WriteAmt(BinaryWriter w, decimal v) { w.Write((long)(v * 100)); }
 

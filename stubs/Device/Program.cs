@@ -2,6 +2,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 
 namespace Stand
 {
@@ -21,6 +22,15 @@ namespace Stand
             var device = new Device();
             var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             Console.Error.WriteLine("Стенд ККТ {0} № {1} слушает udp://127.0.0.1:{2}", device.Model, device.SerialNumber, port);
+            // команда оператора со стандартного ввода (канал или файл, не терминал): "fn" - заменить ФН
+            if (Console.IsInputRedirected)
+                new Thread(() =>
+                {
+                    string line;
+                    while ((line = Console.In.ReadLine()) != null)
+                        if (line.Trim() == "fn")
+                            lock (device) device.ReplaceFn();
+                }) { IsBackground = true }.Start();
 
             while (true)
             {
@@ -32,7 +42,8 @@ namespace Stand
                     Console.Error.WriteLine("Неверный кадр: {0}", BitConverter.ToString(frame));
                     continue;
                 }
-                byte[] answer = Pack(device.Handle(request));
+                byte[] answer;
+                lock (device) answer = Pack(device.Handle(request));
                 udp.Send(answer, answer.Length, from);
             }
         }

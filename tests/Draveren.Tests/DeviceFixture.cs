@@ -28,6 +28,7 @@ namespace Draveren.Tests
             _device = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "Device.exe") + "\" " + port)
             {
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             });
@@ -54,6 +55,12 @@ namespace Draveren.Tests
             var settings = new EcrCtrlConfig { LogRoot = logRoot };
             settings.Instances.Add(new EcrCtrlConfig.Instance { Name = "default", DRAVEREN = new Native.Config { Port = Connection } });
             return settings;
+        }
+
+        /// <summary>Оператор стенда заменяет ФН новым, готовым к регистрации</summary>
+        public void ReplaceFn()
+        {
+            _device.StandardInput.WriteLine("fn");
         }
 
         /// <summary>Число строк, напечатанных стендом</summary>

@@ -367,6 +367,7 @@ namespace Draveren.OneC
                     tp.PlaceSettle = ri.Location;
                     tp.TaxVariant = FlaggedEnumToString(ri.Taxations);
                     tp.OfflineMode = ri.Mode.Standalone;
+                    tp.DataEncryption = ri.Mode.Encrypted;
                     tp.ServiceSign = ri.Mode.Service;
                     tp.SaleExcisableGoods = ri.Mode.Excise;
                     tp.SignOfGambling = ri.Mode.Gambling;
