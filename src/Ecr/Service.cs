@@ -32,7 +32,11 @@ namespace Draveren.Ecr
         /// <summary>Начать отчёт об изменении параметров регистрации в связи с заменой ФН</summary>
         public Register BeginChangeFs(EcrOperator operat)
         {
-            return LoggedRun(() => new Register(Ecr, operat, RegistrationType.ChangeFs));
+            return LoggedRun(() =>
+            {
+                var fs = Ecr.Info.FsStatus;   // ФН заменён в подключённой ККТ: чтение состояния обновляет номер ФН в Info
+                return new Register(Ecr, operat, RegistrationType.ChangeFs);
+            });
         }
         /// <summary>Начать отчёт о закрытии ФН</summary>
         public CloseFs BeginCloseFs(EcrOperator operat)

@@ -23,7 +23,7 @@ namespace Stand
         public DeviceException(Rc code) : base(code.ToString()) { Code = code; }
     }
 
-    class Device
+    partial class Device
     {
         static readonly Encoding Cp866 = Encoding.GetEncoding(866);
         const int LineWidth = 48;   // лента 80 мм
@@ -54,10 +54,10 @@ namespace Stand
         readonly byte[] _tenderTypes = { 0, 1, 1, 1, 1, 2, 3, 4 };
         readonly string[] _tenderNames = { "НАЛИЧНЫЕ", "БЕЗНАЛИЧНЫЕ", "ПЛАТЕЖ 2", "ПЛАТЕЖ 3", "ПЛАТЕЖ 4", "ПРЕДОПЛАТА", "ПОСТОПЛАТА", "ВСТРЕЧНОЕ ПРЕДОСТАВЛЕНИЕ" };
 
-        // Регистры (суммы) и счётчики
+        // Регистры (суммы) и счётчики; регистры и счётчики чеков - в Receipt.cs
         public const int CashRegister = 0, CashInRegister = 1, CashOutRegister = 2;
         public const int CashInCounter = 0, CashOutCounter = 1, NonFiscalCounter = 2;
-        public readonly decimal[] Registers = new decimal[16];
+        public readonly decimal[] Registers = new decimal[64];
         public readonly ushort[] Counters = new ushort[16];
         /// <summary>Чеки за смену</summary>
         public ushort ShiftDocCounter;
@@ -187,7 +187,7 @@ namespace Stand
                     r.ReadByte();
                     {
                         string text = ReadStr(r);
-                        if (_doc == null || _doc.Print)
+                        if ((_doc == null || _doc.Print) && (_receipt == null || _receipt.Print))
                             Print(text);
                     }
                     break;
@@ -215,8 +215,22 @@ namespace Stand
                             Print(Center(title.Length > 0 ? title : "НЕФИСКАЛЬНЫЙ ДОКУМЕНТ"));
                     }
                     break;
+                case EcrCommand.DocBegin:
+                case EcrCommand.DocAddItem:
+                case EcrCommand.DocDelItem:
+                case EcrCommand.DocAddAdjustment:
+                case EcrCommand.DocSetAdjustment:
+                case EcrCommand.SetFootLine:
+                case EcrCommand.DocEnd:
+                    ReceiptCommand(cmd, r, w);
+                    break;
                 case EcrCommand.DocAddTender:
                 case EcrCommand.DocDelTender:
+                    if (_receipt != null)
+                    {
+                        ReceiptCommand(cmd, r, w);
+                        break;
+                    }
                     {
                         if (_doc == null || (_doc.Type != 1 && _doc.Type != 2))
                             throw new DeviceException(Rc.WrongState);
@@ -233,6 +247,8 @@ namespace Stand
                     break;
                 case EcrCommand.DocAbort:
                     r.ReadByte();
+                    if (_receipt != null)
+                        AbortReceipt();
                     if (_doc != null)
                     {
                         if (_doc.Print)

@@ -403,7 +403,7 @@ namespace Draveren.OneC
                 var par = XS.Deser<ParametersFiscal>(ParametersFiscal);
                 var cashier = new EcrOperator(par.CashierName)
                 {
-                    TaxId = par.VATIN
+                    TaxId = par.CashierVATIN
                 };
                 switch (OperationType)
                 {
@@ -884,6 +884,7 @@ namespace Draveren.OneC
                         crrDoc.AddTender(tender.Code, tender.Amount);
                     }
                 }
+                crrDoc.AddAmount(VatCode.NoVat, crrDoc.TotalaPaid);
                 var frd = crrDoc.Complete();
                 var shiftInfo = ecr.Shift.GetInfo();
                 checkNumber = (int)frd.FiscalNumber;
