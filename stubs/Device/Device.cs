@@ -31,8 +31,8 @@ namespace Stand
         // Модель (HwType 9 - лента 80 мм)
         public readonly string SerialNumber = "0491000000012345";
         public readonly string Model = "FP510-Ф";
-        public readonly ushort FwType = 12;
-        public readonly ushort FwBuild = 205;
+        public ushort FwType = 12;     // меняются загрузкой ПО (Firmware.cs)
+        public ushort FwBuild = 205;
         public readonly byte HwType = 9;
 
         TimeSpan _clockShift = TimeSpan.Zero;
@@ -286,6 +286,12 @@ namespace Stand
                         WriteStr(w, Fn.OfdTaxId(tlv));
                         WriteStr(w, Fn.Address(tlv));
                     }
+                    break;
+                case EcrCommand.FwUpload:
+                    FwUpload(r);
+                    break;
+                case EcrCommand.Reset:
+                    Reset();
                     break;
                 default:
                     throw new DeviceException(Rc.UnknownCommand);

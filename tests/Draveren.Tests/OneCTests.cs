@@ -29,6 +29,14 @@ namespace Draveren.Tests
         private const string Correction = "<CheckCorrectionPackage><Parameters CashierName=\"Иванов И.И.\" CashierVATIN=\"500100732259\" PaymentType=\"1\" TaxVariant=\"0\"/>"
             + "<Payments Cash=\"300\" ElectronicPayment=\"50\"/></CheckCorrectionPackage>";
 
+        private const string Check = "<CheckPackage><Parameters CashierName=\"Иванов И.И.\" PaymentType=\"1\" TaxVariant=\"0\" CustomerEmail=\"buyer@example.org\"/><Positions>"
+            + "<FiscalString Name=\"Сигареты\" Quantity=\"1\" PriceWithDiscount=\"150\" SumWithDiscount=\"150\" Tax=\"20\" SignMethodCalculation=\"4\" SignCalculationObject=\"1\">"
+            + "<GoodCodeData StampType=\"5\" GTIN=\"4600439931256\" Stamp=\"JgXJ5.T\"/></FiscalString>"
+            + "<FiscalString Name=\"Оплата связи\" Quantity=\"1\" PriceWithDiscount=\"100\" SumWithDiscount=\"100\" Tax=\"none\" SignMethodCalculation=\"4\" SignCalculationObject=\"4\" SignSubjectCalculationAgent=\"2\">"
+            + "<AgentData PayingAgentOperation=\"Прием платежа\" PayingAgentPhone=\"+79990000001\"/><PurveyorData PurveyorName=\"ООО Связь\" PurveyorVATIN=\"7700000002\"/></FiscalString>"
+            + "<TextString Text=\"Спасибо за покупку\"/><Barcode BarcodeType=\"QR\" Barcode=\"https://example.org/promo\"/></Positions>"
+            + "<Payments Cash=\"50\" ElectronicPayment=\"200\"/></CheckPackage>";
+
         private readonly DeviceFixture _shared;
         private DeviceFixture _device;
         private readonly IInitDone _addIn = new OneC.Ecr();
@@ -184,6 +192,26 @@ namespace Draveren.Tests
             Assert.Contains("BacklogDocumentsCounter=\"3\"", (string)close[2]);
             Assert.Equal(new object[] { 1, 3 }, new[] { close[3], close[4] });
             Assert.Equal(1, Ok("ПолучитьТекущееСостояние", id, null, null, null, null)[3]);
+        }
+
+        [Fact]
+        public void J7_Receipt()
+        {
+            string id = Register();
+            Ok("ОткрытьСмену", id, Cashier, null, null, null);
+            int from = _device.Printed;
+            object[] c = Ok("СформироватьЧек", id, false, Check, null, null, null, null);
+            Assert.Equal(new object[] { 3, 1, "www.nalog.gov.ru" }, new[] { c[3], c[4], c[6] });
+            var printed = _device.WaitPrinted(from, "ФП " + c[5]);
+            foreach (string line in new[] { "Сигареты", "Оплата связи", "Спасибо за покупку", "[QR: https://example.org/promo]" })
+                Assert.Contains(line, printed);
+            foreach (string[] line in new[] { new[] { "ПОКУПАТЕЛЬ", "buyer@example.org" }, new[] { "ИТОГ", "=250.00" }, new[] { "НАЛИЧНЫЕ", "=50.00" }, new[] { "БЕЗНАЛИЧНЫЕ", "=200.00" }, new[] { "СНО", "ОСН" } })
+                Assert.Contains(printed, l => l.StartsWith(line[0]) && l.EndsWith(line[1]));
+
+            // код товара (1162) и платёжный агент (1222) с поставщиком (1224) позиций - в ФН
+            var data = DeviceFixture.LogLines(Utils.LocalAppDataFolder, "Data-" + _device.Connection.Replace("://", "-").Replace(':', '-'));
+            Assert.Contains(data, l => l.Contains("8A 04 0F 00 05 00 04 2F 1F 96 81 78 4A 67 58 4A 35 2E 54 37"));
+            Assert.Contains(data, l => l.Contains("C6 04 01 00 04") && l.Contains("C8 04"));
         }
 
         [Fact]
