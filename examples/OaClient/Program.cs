@@ -1,10 +1,11 @@
 // An example of an automation client: uses the OLE Automation API of the driver (class Draveren.OA.Ecr,
 // ProgId Draveren.EcrCtrlOA, interface IEcrCtrlOA) the way a script does. Connects to the instance "default"
-// of Draveren.config.xml, opens a shift if none is open, sells two items paid in cash, closes the receipt
+// of Draveren.config.xml, opens a shift if none is open, sells two items (taxation ОСН) paid in cash, closes the receipt
 // and prints its fiscal number and the status of the register.
 using System;
 using System.Text;
 using Draveren.Native;
+using Fs.Native;
 
 namespace Draveren.Examples
 {
@@ -21,7 +22,7 @@ namespace Draveren.Examples
                 if ((ecr.Status & Ecr.GeneralStatus.ShiftOpened) == 0)
                     ecr.OpenShift();
 
-                var sale = ecr.BeginSale();
+                var sale = ecr.BeginSale(new OA.BeginReceiptParams { Taxation = TaxationType.General });
                 sale.AddEntry(sale.NewItemPriced("", "Хлеб", CmdExecutor.VatCodeType.Vat10, 45.50m, 2));
                 sale.AddEntry(sale.NewItemCosted("", "Молоко", 1, CmdExecutor.VatCodeType.Vat10, 89.90m));
                 decimal total;
