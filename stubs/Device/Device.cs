@@ -29,7 +29,7 @@ namespace Stand
         const int LineWidth = 48;   // лента 80 мм
 
         // Модель (HwType 9 - лента 80 мм)
-        public readonly string SerialNumber = "0491000000012345";
+        public readonly string SerialNumber = "049100012345";
         public readonly string Model = "FP510-Ф";
         public ushort FwType = 12;     // меняются загрузкой ПО (Firmware.cs)
         public ushort FwBuild = 205;

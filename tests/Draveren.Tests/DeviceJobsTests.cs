@@ -35,7 +35,7 @@ namespace Draveren.Tests
             try
             {
                 IEcrInfoOA info = ecr.Info;
-                Assert.Equal("0491000000012345", info.EcrId);
+                Assert.Equal("049100012345", info.EcrId);
                 Assert.Equal(CmdExecutor.Status.ClockSet | CmdExecutor.Status.IdSet, info.EcrStatus & (CmdExecutor.Status.ClockSet | CmdExecutor.Status.IdSet | CmdExecutor.Status.Registred));
                 Assert.Equal(new[] { 12, 205, 9 }, new[] { info.FactoryInfo.FwType, info.FactoryInfo.FwBuild, info.FactoryInfo.HwType });
                 Assert.Equal(2u, info.FactoryInfo.FfdVersion);
@@ -122,7 +122,7 @@ namespace Draveren.Tests
                     w.Write(8);
                     w.Write(Enumerable.Range(0, 128).Select(i => (byte)(i % 2)).ToArray());
                 }
-                File.Delete(Path.Combine(Utils.LocalAppDataFolder, "0491000000012345.images.cache"));
+                File.Delete(Path.Combine(Utils.LocalAppDataFolder, "049100012345.images.cache"));
 
                 from = _device.Printed;
                 ecr.Service.LoadImages(bmp + "\r\n" + png + "\r\n" + pim);

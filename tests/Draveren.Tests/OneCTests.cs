@@ -136,7 +136,7 @@ namespace Draveren.Tests
             _device.WaitPrinted(0, "[QR: http://www.vendor.example]");
 
             string id = (string)Ok("Подключить", new object[1])[0];
-            Assert.Equal("0491000000012345", id);
+            Assert.Equal("049100012345", id);
             Assert.Equal(48, Ok("ПолучитьШиринуСтроки", id, null)[1]);
             Assert.False((bool)Call("Подключить", new object[1]));
             Assert.Equal("Already opened", Error());

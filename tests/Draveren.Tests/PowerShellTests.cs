@@ -15,7 +15,7 @@ namespace Draveren.Tests
     [Collection("Device")]
     public class PowerShellTests
     {
-        private const string Id = "0491000000012345";
+        private const string Id = "049100012345";
         private readonly DeviceFixture _device;
         private readonly string _folder;
 

@@ -47,14 +47,14 @@ namespace Draveren.Tests
             });
             try
             {
-                Assert.Equal("[default] ККТ 0491000000012345", service.StandardOutput.ReadLine());
+                Assert.Equal("[default] ККТ 049100012345", service.StandardOutput.ReadLine());
                 Assert.StartsWith("tcp://", service.StandardOutput.ReadLine());
 
                 EcrCtrl.TryLocalConfig();
                 Properties.Settings.Default.RemoteConfig = conf;
                 var ecr = Fw16Getter.Connect("localhost", 1).Single();
                 Assert.True(System.Runtime.Remoting.RemotingServices.IsTransparentProxy(ecr));
-                Assert.Equal("0491000000012345", ecr.ConnectionId);
+                Assert.Equal("049100012345", ecr.ConnectionId);
                 string before = ecr.GetParameter(2);
                 ecr.SetParameter(2, "remote.example");
                 Assert.Equal("remote.example", _device.Ecr.Service.GetParameter(CmdExecutor.ParameterCode.FpdCheckUrl));
@@ -63,7 +63,7 @@ namespace Draveren.Tests
                 ecr.SetClicheText("УДАЛЁННЫЙ ЗАГОЛОВОК", true, true);
                 Assert.Equal("УДАЛЁННЫЙ ЗАГОЛОВОК", _device.WaitPrinted(from, "УДАЛЁННЫЙ").First());
 
-                Assert.Equal("0491000000012345", Fw16Getter.Connect("*", 1).Single().ConnectionId);
+                Assert.Equal("049100012345", Fw16Getter.Connect("*", 1).Single().ConnectionId);
 
                 // по адресу никто не слушает
                 Properties.Settings.Default.RemoteConfig = new RemoteConfig { DiscoveryMCAddress = "127.0.0.1", TcpPort = FreePort(), TcpPortDetecting = FreePort() };
