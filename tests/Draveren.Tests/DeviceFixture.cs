@@ -92,6 +92,19 @@ namespace Draveren.Tests
             return Directory.GetFiles(Path.Combine(root, folder), "*.log").SelectMany(File.ReadAllLines).ToArray();
         }
 
+        /// <summary>Начало регистрации стенда: общие реквизиты (РН, ИНН, пользователь, адрес, ОФД) и заданные СНО</summary>
+        public Draveren.Ecr.Register BeginRegistration(Draveren.Ecr.EcrOperator cashier, Fs.Native.TaxationType taxations)
+        {
+            var reg = Ecr.Service.BeginRegistration(cashier);
+            reg.RegId = "0000000001012345";
+            reg.TaxId = "7700000000";
+            reg.OwnerName = "ООО Ромашка";
+            reg.Address = "г. Москва, ул. Ленина, 1";
+            reg.Taxations = taxations;
+            reg.OfdTaxId = "7704358518";
+            return reg;
+        }
+
         public void Dispose()
         {
             Ecr.Dispose();

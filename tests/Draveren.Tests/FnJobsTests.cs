@@ -32,16 +32,10 @@ namespace Draveren.Tests
 
         private IFiscalRequisite Register()
         {
-            var reg = Ecr.Service.BeginRegistration(_cashier);
-            reg.RegId = "0000000001012345";
-            reg.TaxId = "7700000000";
-            reg.OwnerName = "ООО Ромашка";
-            reg.Address = "г. Москва, ул. Ленина, 1";
+            var reg = _device.BeginRegistration(_cashier, TaxationType.General | TaxationType.Revenue);
             reg.Location = "Магазин";
-            reg.Taxations = TaxationType.General | TaxationType.Revenue;
             reg.Mode.Encrypted = true;
             reg.Mode.Excise = true;
-            reg.OfdTaxId = "7704358518";
             reg.OfdName = "ООО ОФД";
             return reg.Complete();
         }

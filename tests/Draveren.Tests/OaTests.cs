@@ -34,13 +34,7 @@ namespace Draveren.Tests
         {
             if (register)
             {
-                var reg = _device.Ecr.Service.BeginRegistration(new EcrOperator("Иванов И.И."));
-                reg.RegId = "0000000001012345";
-                reg.TaxId = "7700000000";
-                reg.OwnerName = "ООО Ромашка";
-                reg.Address = "г. Москва, ул. Ленина, 1";
-                reg.Taxations = TaxationType.General;
-                reg.OfdTaxId = "7704358518";
+                var reg = _device.BeginRegistration(new EcrOperator("Иванов И.И."), TaxationType.General);
                 reg.OfdName = "ООО ОФД";
                 reg.Complete();
             }

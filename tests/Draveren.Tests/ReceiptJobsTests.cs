@@ -23,14 +23,7 @@ namespace Draveren.Tests
             _shared = shared;
             _device = new DeviceFixture();
             _ecr = _device.Ecr;
-            var reg = _ecr.Service.BeginRegistration(_cashier);
-            reg.RegId = "0000000001012345";
-            reg.TaxId = "7700000000";
-            reg.OwnerName = "ООО Ромашка";
-            reg.Address = "г. Москва, ул. Ленина, 1";
-            reg.Taxations = TaxationType.General | TaxationType.Revenue;
-            reg.OfdTaxId = "7704358518";
-            reg.Complete();
+            _device.BeginRegistration(_cashier, TaxationType.General | TaxationType.Revenue).Complete();
             _ecr.Shift.Open(_cashier, false);
         }
 
