@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Draveren.Model;
 using Fs.Native;
 
@@ -175,10 +176,81 @@ namespace Draveren.Native
                 throw new EcrException(Utils.EnumDescription(answer));
         }
 
-        public bool GetPending(out byte[] container, out uint fdNumber) { throw new NotSupportedException(); }
-        public IMessage PutAcknowledge(uint fdNumber, byte[] container) { throw new NotSupportedException(); }
+        /// <summary>Первое сообщение ФН для ОФД и номер его ФД; false - передавать нечего</summary>
+        public bool GetPending(out byte[] container, out uint fdNumber)
+        {
+            container = null;
+            fdNumber = 0;
+            CriticalEnter();
+            try
+            {
+                OfdStatus status;
+                Check(Fs.GetStatus(out status));
+                if (!status.HasPending)
+                    return false;
+                ushort length;
+                Check(Fs.BeginRead(out length));
+                var message = new MemoryStream();
+                try
+                {
+                    while (message.Length < length)
+                    {
+                        byte[] part;
+                        Check(Fs.NextRead((ushort)message.Length, (ushort)Math.Min(ReadPartSize, length - message.Length), out part));
+                        message.Write(part, 0, part.Length);
+                    }
+                }
+                catch
+                {
+                    Fs.AbortRead();
+                    throw;
+                }
+                Check(Fs.EndRead());
+                container = message.ToArray();
+                fdNumber = status.DocumentNumber;
+                return true;
+            }
+            finally
+            {
+                CriticalExit();
+            }
+        }
+
+        /// <summary>Передаёт в ФН квитанцию ОФД на ФД fdNumber, возвращает сообщение ФН для ККТ</summary>
+        public IMessage PutAcknowledge(uint fdNumber, byte[] container)
+        {
+            CriticalEnter();
+            try
+            {
+                AcknowledgeResult result;
+                Check(Fs.PutAcknowledge(container, out result));
+                if (result.RejectReason != AckRejectType.Accepted)
+                    throw new EcrException(string.Format("ФН не принял квитанцию ОФД на ФД {0}: {1}", fdNumber, Utils.EnumDescription(result.RejectReason)));
+                return new OfdMessageToKkt { TLV = result.Message };
+            }
+            finally
+            {
+                CriticalExit();
+            }
+        }
+
+        private const int ReadPartSize = 1024;
 
         public string SerialNumber { get { return _ecr.Info.FsId; } }
-        public bool OfdConnected { set { throw new NotSupportedException(); } }
+        public bool OfdConnected
+        {
+            set
+            {
+                CriticalEnter();
+                try
+                {
+                    Check(Fs.SetConnected(value));
+                }
+                finally
+                {
+                    CriticalExit();
+                }
+            }
+        }
     }
 }

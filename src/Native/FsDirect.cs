@@ -6,7 +6,7 @@ using Fs.Native;
 namespace Draveren.Native
 {
     /// <summary>Команды ФН, передаваемые через ККТ</summary>
-    public class FsDirect : IArchive, ILifecycle2, IWork, IService, IDocData
+    public class FsDirect : IArchive, ILifecycle2, IWork, IService, IDocData, IOfd
     {
         private readonly CmdExecutor _commands;
 
@@ -18,6 +18,8 @@ namespace Draveren.Native
         private class DateArg { public DateTime DT; }
         private class BytesArg { public byte[] Data; }
         private class CounterAnswer { public ushort Counter; }
+        private class LengthAnswer { public ushort Length; }
+        private class ReadArg { public ushort Offset; public ushort Length; }
         private class FsIdAnswer { [ASCII(16)] public string FsId; }
         private class RegStatAnswer { [DateOnly] public DateTime Expired; public byte RegCountRemains; public byte RegCount; }
 
@@ -220,6 +222,43 @@ namespace Draveren.Native
         public FsAnswer Add(byte[] tlvList)
         {
             return Exchange(FsCmd.AddDocument, new BytesArg { Data = tlvList }, null);
+        }
+        #endregion
+
+        #region IOfd
+        public FsAnswer GetStatus(out OfdStatus status)
+        {
+            return Exchange(FsCmd.OfdGetStatus, null, status = new OfdStatus());
+        }
+        public FsAnswer SetConnected(bool connected)
+        {
+            return Exchange(FsCmd.OfdSetConnected, new ByteArg { Value = (byte)(connected ? 1 : 0) }, null);
+        }
+        public FsAnswer BeginRead(out ushort messageLength)
+        {
+            var a = new LengthAnswer();
+            var rc = Exchange(FsCmd.OfdBeginRead, null, a);
+            messageLength = a.Length;
+            return rc;
+        }
+        public FsAnswer NextRead(ushort offset, ushort length, out byte[] data)
+        {
+            var a = new BytesArg();
+            var rc = Exchange(FsCmd.OfdNextRead, new ReadArg { Offset = offset, Length = length }, a);
+            data = a.Data;
+            return rc;
+        }
+        public FsAnswer AbortRead()
+        {
+            return Exchange(FsCmd.OfdAbortRead, null, null);
+        }
+        public FsAnswer EndRead()
+        {
+            return Exchange(FsCmd.OfdEndRead, null, null);
+        }
+        public FsAnswer PutAcknowledge(byte[] data, out AcknowledgeResult result)
+        {
+            return Exchange(FsCmd.OfdPutAcknowledge, new BytesArg { Data = data }, result = new AcknowledgeResult());
         }
         #endregion
     }

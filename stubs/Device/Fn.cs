@@ -40,6 +40,7 @@ namespace Stand
             public byte[] Data;
             public byte[] Tlv;
             public bool Acknowledged;
+            public DateTime AckTime;
         }
 
         /// <summary>Итоги регистрации (перерегистрации) в ФН</summary>
@@ -78,6 +79,10 @@ namespace Stand
         /// <summary>Номер и время последнего ФД</summary>
         public uint LastFd;
         public DateTime LastFdTime;
+
+        /// <summary>Транспортное соединение с ОФД; сообщение для ОФД, которое читает ККТ (null - не читается)</summary>
+        bool _ofdConnected;
+        byte[] _ofdMessage;
 
         readonly List<Doc> _archive = new List<Doc>();
         readonly List<Registration> _registrations = new List<Registration>();
@@ -152,13 +157,46 @@ namespace Stand
                     {
                         // OfdStatus: статус обмена, статус чтения, число сообщений (2), номер первого ФД (4), его дата (3)
                         Doc first = NoAck.FirstOrDefault();
-                        w.Write((byte)(first != null ? 2 : 0));
-                        w.Write((byte)0);
+                        w.Write((byte)((_ofdConnected ? 1 : 0) | (first != null ? 2 : 0)));
+                        w.Write((byte)(_ofdMessage != null ? 1 : 0));
                         w.Write((ushort)NoAck.Count());
                         w.Write(first != null ? first.Number : 0);
                         if (first != null) WriteDate(w, first.Time); else w.Write(new byte[3]);
                     }
                     return FsAnswer.Success;
+                case FsCmd.OfdSetConnected:
+                    _ofdConnected = r.ReadByte() != 0;
+                    return FsAnswer.Success;
+                case FsCmd.OfdBeginRead:
+                    {
+                        Doc first = NoAck.FirstOrDefault();
+                        if (!_ofdConnected)
+                            return FsAnswer.OfdNotConnected;
+                        if (first == null)
+                            return FsAnswer.NoData;
+                        _ofdMessage = OfdMessage(first);
+                        w.Write((ushort)_ofdMessage.Length);
+                    }
+                    return FsAnswer.Success;
+                case FsCmd.OfdNextRead:
+                    {
+                        // смещение (2), длина (2) -> блок сообщения
+                        ushort offset = r.ReadUInt16(), length = r.ReadUInt16();
+                        if (_ofdMessage == null)
+                            return FsAnswer.Unavailable;
+                        if (length == 0 || offset + length > _ofdMessage.Length)
+                            return FsAnswer.InvalidCommand;
+                        w.Write(_ofdMessage, offset, length);
+                    }
+                    return FsAnswer.Success;
+                case FsCmd.OfdAbortRead:
+                case FsCmd.OfdEndRead:
+                    if (_ofdMessage == null)
+                        return FsAnswer.Unavailable;
+                    _ofdMessage = null;
+                    return FsAnswer.Success;
+                case FsCmd.OfdPutAcknowledge:
+                    return PutAcknowledge(r.ReadBytes((int)(r.BaseStream.Length - r.BaseStream.Position)), w);
 
                 case FsCmd.BeginRegistration:
                 case FsCmd.BeginRegistrationEx:
@@ -326,9 +364,16 @@ namespace Stand
                     }
                     return FsAnswer.Success;
                 case FsCmd.GetAcknowledge:
-                    // квитанций ОФД стенд не получает
-                    r.ReadUInt32();
-                    return FsAnswer.NoData;
+                    {
+                        // ArcAck: DT квитанции (5), номер ФД (4)
+                        uint number = r.ReadUInt32();
+                        Doc doc = _archive.FirstOrDefault(d => d.Number == number && d.Acknowledged);
+                        if (doc == null)
+                            return FsAnswer.NoData;
+                        WriteDateTime(w, doc.AckTime);
+                        w.Write(doc.Number);
+                    }
+                    return FsAnswer.Success;
                 case FsCmd.GetNoAckCounter:
                     w.Write((ushort)NoAck.Count());
                     return FsAnswer.Success;
@@ -382,6 +427,47 @@ namespace Stand
             Phase = RegisteredPhase;
             w.Write(doc.Number);
             w.Write(doc.Sign);
+            return FsAnswer.Success;
+        }
+
+        // Сообщение для ОФД (формат стенда): номер ФН (16 ASCII), номер ФД (4), ФП (4), тег ФД (1), DT (5), данные ФД и его TLV.
+        // Квитанция ОФД, которую стенд принимает: первые 24 байта сообщения (номер ФН, номер ФД, ФП), за ними - сообщение ОФД для ККТ (TLV, может не быть).
+        byte[] OfdMessage(Doc doc)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            WriteAscii(w, Id, 16);
+            w.Write(doc.Number);
+            w.Write(doc.Sign);
+            w.Write(doc.Tag);
+            WriteDateTime(w, doc.Time);
+            w.Write(doc.Data);
+            w.Write(doc.Tlv);
+            return ms.ToArray();
+        }
+
+        /// <summary>AcknowledgeResult: код ОФД (1), причина отказа AckRejectType (1), сообщение для ККТ</summary>
+        FsAnswer PutAcknowledge(byte[] ack, BinaryWriter w)
+        {
+            Doc first = NoAck.FirstOrDefault();
+            AckRejectType reject = AckRejectType.Accepted;
+            if (ack.Length < 24)
+                reject = AckRejectType.Format;
+            else if (Encoding.ASCII.GetString(ack, 0, 16).Trim() != Id)
+                reject = AckRejectType.FsId;
+            else if (first == null || BitConverter.ToUInt32(ack, 16) != first.Number)
+                reject = AckRejectType.FiscalNumber;
+            else if (BitConverter.ToUInt32(ack, 20) != first.Sign)
+                reject = AckRejectType.Signature;
+            w.Write((byte)0);
+            w.Write((byte)reject);
+            if (reject != AckRejectType.Accepted)
+                return FsAnswer.Success;
+            first.Acknowledged = true;
+            first.AckTime = _clock();
+            if (Phase == PostRegistred && !NoAck.Any())
+                Phase = Readonly;
+            w.Write(ack.Skip(24).ToArray());
             return FsAnswer.Success;
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Draveren.Ecr;
 using Draveren.Model;
@@ -8,7 +10,7 @@ using Xunit;
 
 namespace Draveren.Tests
 {
-    /// <summary>Задания J4, J5, J6, J8, J13, J16, J19, J21 с документами ФН; каждый тест - на своём стенде с новым ФН</summary>
+    /// <summary>Задания J4, J5, J6, J8, J13, J16, J19, J21, J31 с документами ФН; каждый тест - на своём стенде с новым ФН</summary>
     [Collection("Device")]
     public class FnJobsTests : IDisposable
     {
@@ -163,6 +165,36 @@ namespace Draveren.Tests
             var rec = (ArcReceipt)doc.Data;
             Assert.Equal(FiscalDocumentTag.ReceiptCorrection, doc.TlvTag);
             Assert.Equal(new object[] { ReceiptKind.Income, 10000ul, fd.FiscalSignature }, new object[] { rec.Operation, rec.Total, rec.Freq.FiscalSignature });
+        }
+
+        [Fact]
+        public void J31_OfdExchange()
+        {
+            Register();
+            Ecr.Shift.Open(_cashier);
+            Ecr.Service.BeginReportFs(_cashier.Name).Complete();
+            IFiscalStorage fdm = Ecr.Fdm;
+            fdm.OfdConnected = true;
+
+            byte[] container;
+            uint fd;
+            var acknowledged = new List<uint>();
+            while (fdm.GetPending(out container, out fd))
+            {
+                // квитанция стенда: номер ФН, номер ФД и ФП из сообщения
+                byte[] answer = container.Take(24).ToArray();
+                if (fd == 1)
+                {
+                    byte[] wrong = (byte[])answer.Clone();
+                    wrong[16]++;
+                    Assert.Contains("Неверный номер ФД", Assert.Throws<EcrException>(() => fdm.PutAcknowledge(fd, wrong)).Message);
+                    Assert.Equal(3, Ecr.Info.OfdStatus.MessageCount);
+                }
+                Assert.IsType<OfdMessageToKkt>(fdm.PutAcknowledge(fd, answer));
+                acknowledged.Add(fd);
+            }
+            Assert.Equal(new[] { 1u, 2u, 3u }, acknowledged);
+            Assert.False(Ecr.Info.OfdStatus.HasPending);
         }
     }
 }
