@@ -100,9 +100,9 @@ namespace Draveren.Tests
         {
             string before = _device.Ecr.Service.GetParameter(CmdExecutor.ParameterCode.FpdCheckUrl);
             string errors;
-            var output = Pwsh("$e = Open-Draveren\n($e | Set-Fw16Parameter 2 'check.example').BeforeValue\n($e | Get-Fw16Parameter 2).Value", out errors);
+            var output = Pwsh("$e = Open-Draveren\n($e | Set-Fw16Parameter 2 'check.example').BeforeValue\n$p = $e | Get-Fw16Parameter 2\n\"$($p.Index) $($p.Value)\"", out errors);
             Assert.Equal("", errors);
-            Assert.Equal(new[] { before, "check.example" }, output);
+            Assert.Equal(new[] { before, "2 check.example" }, output);
             Assert.Equal("check.example", _device.Ecr.Service.GetParameter(CmdExecutor.ParameterCode.FpdCheckUrl));
             _device.Ecr.Service.SetParameter(CmdExecutor.ParameterCode.FpdCheckUrl, before);
         }

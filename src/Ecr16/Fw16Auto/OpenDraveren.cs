@@ -111,7 +111,7 @@ namespace Draveren.Automation
             try
             {
                 string val = REcr.GetParameter(Index);
-                WriteObject(new { Index = REcr, Value = val });
+                WriteObject(new { Index = Index, Value = val });
             }
             catch (Exception cex)
             {
