@@ -2,7 +2,7 @@ namespace Draveren.Native
 {
     public partial class CmdExecutor
     {
-        /// <summary>Размер части образа ПО в одной команде FwUpload</summary>
+        /// <summary>Размер части образа ПО в одной команде FwUpload (и части данных картинок в LoadLogo)</summary>
         internal const int FwChunkSize = 4096;
 
         /// <summary>Строка подключения порта ККТ</summary>

@@ -247,7 +247,11 @@ namespace Draveren.Native
 
         public void CmdLoadLogo(byte[] data)
         {
-            Run(EcrCommand.LoadLogo, w => WriteBytes(w, data));
+            for (int offset = 0; offset < data.Length; offset += FwChunkSize)
+            {
+                int count = Math.Min(FwChunkSize, data.Length - offset);
+                Run(EcrCommand.LoadLogo, w => { w.Write((uint)data.Length); w.Write((uint)offset); w.Write((ushort)count); w.Write(data, offset, count); });
+            }
         }
 
         public void CmdOpenDrawer(int drawer)

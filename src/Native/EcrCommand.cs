@@ -39,7 +39,7 @@ namespace Draveren.Native
         PrintText = 0x10,
         /// <summary>bytes ESC/POS -></summary>
         PrintBarcode = 0x11,
-        /// <summary>bytes данные картинок (PictureUtilite.BuildPicturesData) -></summary>
+        /// <summary>Данные картинок (PictureUtilite.BuildPicturesData) частями подряд: u32 длина данных, u32 смещение части, bytes часть -></summary>
         LoadLogo = 0x12,
         /// <summary>u8 drawer -></summary>
         OpenDrawer = 0x13,

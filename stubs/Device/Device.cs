@@ -65,6 +65,8 @@ namespace Stand
         string _header = string.Empty;
         string _footer = string.Empty;
         byte[] _pictures;
+        /// <summary>Принимаемые части данных картинок (LoadLogo)</summary>
+        MemoryStream _picturesReceived;
 
         /// <summary>Открытый нефискальный документ (CmdExecutor.NFDocType: 0 ServiceDoc, 1 Income, 2 Outcome, 3 Report)</summary>
         class NfDoc
@@ -195,7 +197,20 @@ namespace Stand
                     Print(Barcode(ReadBytes(r)));
                     break;
                 case EcrCommand.LoadLogo:
-                    LoadPictures(ReadBytes(r));
+                    {
+                        uint length = r.ReadUInt32(), offset = r.ReadUInt32();
+                        byte[] part = ReadBytes(r);
+                        if (offset == 0)
+                            _picturesReceived = new MemoryStream();
+                        if (_picturesReceived == null || offset != _picturesReceived.Length || offset + part.Length > length)
+                            throw new DeviceException(Rc.InvalidParams);
+                        _picturesReceived.Write(part, 0, part.Length);
+                        if (_picturesReceived.Length == length)
+                        {
+                            LoadPictures(_picturesReceived.ToArray());
+                            _picturesReceived = null;
+                        }
+                    }
                     break;
                 case EcrCommand.OpenDrawer:
                     Print(string.Format("[ДЕНЕЖНЫЙ ЯЩИК {0} ОТКРЫТ]", r.ReadByte()));
