@@ -42,7 +42,11 @@ namespace Draveren.Remoting
         /// <summary>Загрузка подготовленных данных картинок (PictureUtilite.BuildPicturesData)</summary>
         public void LoadPictures(byte[] data)
         {
-            _ecr.Context.LoggedRun(() => _ecr.Commands.CmdLoadLogo(data));
+            _ecr.Context.LoggedRun(() =>
+            {
+                _ecr.Commands.CmdLoadLogo(data);
+                global::Draveren.Ecr.PicturesLoader.SaveCache(data, global::Draveren.Ecr.PicturesLoader.GetCachePath(_ecr.Info.EcrInfo.Id));
+            });
         }
 
         public void SetClicheText(string text, bool header, bool print)

@@ -39,7 +39,7 @@ namespace Draveren.Ecr {
             File.WriteAllBytes(cacheFileName, data);
         }
 
-        private static string GetCachePath(string ecrId) {
+        internal static string GetCachePath(string ecrId) {
             return Path.Combine(Utils.LocalAppDataFolder, ecrId + ".images.cache");
         }
     }
