@@ -39,6 +39,8 @@ namespace Draveren
         public global::Draveren.Ecr.Shift Shift { get; private set; }
         public global::Draveren.Ecr.Service Service { get; private set; }
         public ILogWriter LogPos { get; private set; }
+        /// <summary>Экземпляр настроек, с которым открыта ККТ</summary>
+        internal EcrCtrlConfig.Instance Instance { get; private set; }
 
         /// <summary>Загрузка настроек, поставляемых рядом с библиотекой (один раз за процесс)</summary>
         public static void TryLocalConfig()
@@ -110,9 +112,10 @@ namespace Draveren
             return new EcrCtrlConfig.Instance { Name = Regex.Replace(connection, @"[^\w.]+", "-"), DRAVEREN = config };
         }
 
-        private void Open(EcrCtrlConfig.Instance instance)
+        internal void Open(EcrCtrlConfig.Instance instance)
         {
             Dispose();
+            Instance = instance;
             _log.Open(CommonSettings, instance);
             var config = instance.DRAVEREN ?? new Config();
             _port = EcrPort.Open(config.Port, config.BaudRate);

@@ -5,9 +5,6 @@ namespace Draveren.Native
         /// <summary>Размер части образа ПО в одной команде FwUpload (и части данных картинок в LoadLogo)</summary>
         internal const int FwChunkSize = 4096;
 
-        /// <summary>Строка подключения порта ККТ</summary>
-        internal string Connection { get { return _port.Connection; } }
-
         /// <summary>Часть образа ПО: count байт image с позиции offset</summary>
         public void CmdFwUpload(byte index, int fwType, int fwBuild, byte[] image, int offset, int count)
         {

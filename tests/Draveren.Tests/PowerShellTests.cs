@@ -173,6 +173,7 @@ namespace Draveren.Tests
             Assert.Equal("", errors);
             Assert.Equal(new[] { "Начинаем обновлять ККТ " + Id + " ...", "ККТ " + Id + " обновлено успешно", "ConnectionId", "------------", Id }, output);
             Assert.Equal(206, _device.Ecr.Info.EcrInfo.FV.FwBuild);
+            Assert.Equal(new[] { "Logs-default" }, Directory.GetDirectories(_folder, "Logs-*").Select(Path.GetFileName));   // журнал экземпляра и после переподключения
 
             // назад к сборке стенда
             Pwsh("Open-Draveren | Update-Draveren ./fw205.draveren -IgnoreMinor", out errors);

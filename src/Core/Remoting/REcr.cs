@@ -57,10 +57,10 @@ namespace Draveren.Remoting
                 cliche.Print(CmdExecutor.DocEndMode.Default);
         }
 
-        /// <summary>Повторное подключение по тому же порту (после обновления ПО)</summary>
+        /// <summary>Повторное подключение тем же экземпляром настроек (после обновления ПО)</summary>
         public void Reconnect()
         {
-            _ecr.Init(_ecr.Commands.Connection);
+            _ecr.Open(_ecr.Instance);
         }
 
         /// <summary>Объект живёт, пока жив процесс (без аренды Remoting)</summary>
