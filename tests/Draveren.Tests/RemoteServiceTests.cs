@@ -63,6 +63,16 @@ namespace Draveren.Tests
                 ecr.SetClicheText("УДАЛЁННЫЙ ЗАГОЛОВОК", true, true);
                 Assert.Equal("УДАЛЁННЫЙ ЗАГОЛОВОК", _device.WaitPrinted(from, "УДАЛЁННЫЙ").First());
 
+                // обновление ПО удалённой ККТ (как Update-Draveren) и назад к сборке стенда
+                string package = Path.Combine(folder, "fw.draveren");
+                PowerShellTests.WritePackage(package, 9, 12, 206, 60000);
+                Service.FwUpdate(ecr, package, true, true, null);
+                ecr.Reconnect();
+                Assert.Equal(206, _device.Ecr.Info.EcrInfo.FV.FwBuild);
+                PowerShellTests.WritePackage(package, 9, 12, 205, 60000);
+                Service.FwUpdate(ecr, package, true, false, null);
+                Assert.Equal(205, _device.Ecr.Info.EcrInfo.FV.FwBuild);
+
                 Assert.Equal("049100012345", Fw16Getter.Connect("*", 1).Single().ConnectionId);
 
                 // по адресу никто не слушает

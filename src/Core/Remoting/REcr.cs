@@ -57,6 +57,37 @@ namespace Draveren.Remoting
                 cliche.Print(CmdExecutor.DocEndMode.Default);
         }
 
+        /// <summary>Обновление ПО ККТ из пакета (данные файла .draveren); checkMajor - только тот же тип ПО, checkMinor - не старее текущей сборки</summary>
+        public void FwUpdate(byte[] package, bool checkMajor, bool checkMinor, string password)
+        {
+            var fw = new FwPackage(package);
+            FactoryVersion fv = _ecr.Draveren.FV;
+
+            if (fw.Board != fv.HwType)
+                throw new EcrException(string.Format("Пакет обновления предназначен для платы {0}, плата ККТ {1}", fw.Board, fv.HwType));
+            if (checkMajor && fw.Type != fv.FwType)
+                throw new EcrException(string.Format("Тип ПО пакета {0} не совпадает с типом ПО ККТ {1}", fw.Type, fv.FwType));
+            if (checkMinor && fw.Build < fv.FwBuild)
+                throw new EcrException(string.Format("Сборка ПО пакета {0} ниже сборки ПО ККТ {1}", fw.Build, fv.FwBuild));
+            if (fw.Serials.Count > 0 && !fw.Serials.Contains(_id))
+                throw new EcrException(string.Format("Пакет обновления не предназначен для ККТ с заводским номером {0}", _id));
+            if (!fw.CheckPassword(password))
+                throw new EcrException(password == null ? "Пакет обновления защищён паролем: укажите пароль" : "Неверный пароль пакета обновления");
+
+            _ecr.Context.LoggedRun(() =>
+            {
+                _ecr.Trace(string.Format("Обновление ПО: плата {0}, тип {1}, сборка {2}, автор [{3}]", fw.Board, fw.Type, fw.Build, fw.Creator));
+                for (int i = 0; i < fw.FirmwaresCount; i++)
+                {
+                    byte[] image = fw.Firmwares[i];
+                    for (int offset = 0; offset < image.Length; offset += CmdExecutor.FwChunkSize)
+                        _ecr.Commands.CmdFwUpload((byte)i, fw.Type, fw.Build, image, offset, Math.Min(CmdExecutor.FwChunkSize, image.Length - offset));
+                }
+                if (fw.ResetRequired)
+                    _ecr.Commands.CmdReset();
+            });
+        }
+
         /// <summary>Повторное подключение тем же экземпляром настроек (после обновления ПО)</summary>
         public void Reconnect()
         {
