@@ -118,9 +118,9 @@ namespace Draveren
             Instance = instance;
             _log.Open(CommonSettings, instance);
             var config = instance.DRAVEREN ?? new Config();
-            _port = EcrPort.Open(config.Port, config.BaudRate);
             try
             {
+                _port = EcrPort.Open(config.Port, config.BaudRate);
                 Commands = new CmdExecutor(_port, _log);
                 Draveren = new DraverenPrinter(Commands);
                 Fdm = new FDExecutor(this);
