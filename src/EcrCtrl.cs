@@ -128,14 +128,20 @@ namespace Draveren
                 Shift = new global::Draveren.Ecr.Shift(this);
                 Service = new global::Draveren.Ecr.Service(this);
                 _log.Trace(string.Format("Подключение [{0}] {1}: ККТ {2}", instance.Name, _port.Connection, Info.EcrInfo.Id), EcrCtrlConfig.LogLevel.brif);
-
-                CommonSettings.StartSettings.Apply(this);
             }
             catch (Exception ex)
             {
                 _log.Trace(ex);
                 Dispose();
                 throw;
+            }
+            try
+            {
+                CommonSettings.StartSettings.Apply(this);
+            }
+            catch (Exception ex)
+            {
+                _log.Trace(ex);     // настройки запуска не применены, ККТ остаётся подключённой
             }
         }
     }
