@@ -112,16 +112,16 @@ namespace Draveren.Tests
         {
             using (var w = new BinaryWriter(File.Create(Path.Combine(_folder, "logo.pim"))))
             {
-                w.Write(64);
-                w.Write(16);
-                w.Write(Enumerable.Range(0, 64 * 16).Select(i => (byte)(i % 3)).ToArray());
+                w.Write(576);
+                w.Write(1000);
+                w.Write(Enumerable.Range(0, 576 * 1000).Select(i => (byte)(i % 3)).ToArray());
             }
             int from = _device.Printed;
             string errors;
             var output = Pwsh("$e = Open-Draveren\n$e | Write-Fw16Pictures (Get-Item ./logo.pim | ConvertTo-Fw16Pictures)", out errors);
             Assert.Equal("", errors);
             Assert.Equal(new[] { "ККТ " + Id + " загружено успешно" }, output);
-            Assert.Equal("[ЗАГРУЖЕНЫ КАРТИНКИ: 1 шт. 64x16]", _device.WaitPrinted(from, "КАРТИНКИ").Single());
+            Assert.Equal("[ЗАГРУЖЕНЫ КАРТИНКИ: 1 шт. 576x1000]", _device.WaitPrinted(from, "КАРТИНКИ").Single());
 
             // .bmp и .png - под Mono (в pwsh нет GDI+)
             string bmp = Path.Combine(_folder, "logo.bmp"), png = Path.Combine(_folder, "logo.png");
@@ -134,7 +134,9 @@ namespace Draveren.Tests
             }
             from = _device.Printed;
             new REcr(_device.Ecr, Id).LoadPictures(new PictureUtilite(null).BuildPicturesData(new[] { bmp, png }, 576));
-            Assert.Equal("[ЗАГРУЖЕНЫ КАРТИНКИ: 2 шт. 40x24, 40x24]", _device.WaitPrinted(from, "КАРТИНКИ").Single());
+            _device.Ecr.Service.LoadPictures(new[] { bmp, png });   // те же картинки уже загружены: REcr.LoadPictures обновил кэш картинок ККТ
+            _device.Ecr.Commands.CmdOpenDrawer(1);
+            Assert.Equal(new[] { "[ЗАГРУЖЕНЫ КАРТИНКИ: 2 шт. 40x24, 40x24]", "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]" }, _device.WaitPrinted(from, "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]"));
         }
 
         [Fact]
