@@ -39,6 +39,8 @@ namespace Draveren
         public global::Draveren.Ecr.Shift Shift { get; private set; }
         public global::Draveren.Ecr.Service Service { get; private set; }
         public ILogWriter LogPos { get; private set; }
+        /// <summary>Экземпляр настроек, с которым открыта ККТ</summary>
+        internal EcrCtrlConfig.Instance Instance { get; private set; }
 
         /// <summary>Загрузка настроек, поставляемых рядом с библиотекой (один раз за процесс)</summary>
         public static void TryLocalConfig()
@@ -110,14 +112,15 @@ namespace Draveren
             return new EcrCtrlConfig.Instance { Name = Regex.Replace(connection, @"[^\w.]+", "-"), DRAVEREN = config };
         }
 
-        private void Open(EcrCtrlConfig.Instance instance)
+        internal void Open(EcrCtrlConfig.Instance instance)
         {
             Dispose();
+            Instance = instance;
             _log.Open(CommonSettings, instance);
             var config = instance.DRAVEREN ?? new Config();
-            _port = EcrPort.Open(config.Port, config.BaudRate);
             try
             {
+                _port = EcrPort.Open(config.Port, config.BaudRate);
                 Commands = new CmdExecutor(_port, _log);
                 Draveren = new DraverenPrinter(Commands);
                 Fdm = new FDExecutor(this);
@@ -125,14 +128,20 @@ namespace Draveren
                 Shift = new global::Draveren.Ecr.Shift(this);
                 Service = new global::Draveren.Ecr.Service(this);
                 _log.Trace(string.Format("Подключение [{0}] {1}: ККТ {2}", instance.Name, _port.Connection, Info.EcrInfo.Id), EcrCtrlConfig.LogLevel.brif);
-
-                CommonSettings.StartSettings.Apply(this);
             }
             catch (Exception ex)
             {
                 _log.Trace(ex);
                 Dispose();
                 throw;
+            }
+            try
+            {
+                CommonSettings.StartSettings.Apply(this);
+            }
+            catch (Exception ex)
+            {
+                _log.Trace(ex);     // настройки запуска не применены, ККТ остаётся подключённой
             }
         }
     }
