@@ -17,7 +17,7 @@ namespace Stand
         public const int ReceiptRegisters = 3, ReceiptRegistersPerKind = 12, ReceiptCounters = 3;
 
         static readonly string[] KindNames = { "", "ПРИХОД", "ВОЗВРАТ ПРИХОДА", "РАСХОД", "ВОЗВРАТ РАСХОДА" };
-        static readonly string[] VatNames = { "", "НДС 18%", "НДС 10%", "НДС 0%", "БЕЗ НДС", "НДС 18/118", "НДС 10/110" };
+        static readonly string[] VatNames = { "", "НДС {0}%", "НДС 10%", "НДС 0%", "БЕЗ НДС", "НДС {0}/1{0}", "НДС 10/110" };
 
         class Item
         {
@@ -71,7 +71,7 @@ namespace Stand
                         {
                             Print((cmd == EcrCommand.DocDelItem ? "СТОРНО " : "") + item.Name);
                             Print(Line(string.Format(Inv, "  {0:0.###} x {1:0.00}", item.Quantity, item.Price), Amount(item.Cost)));
-                            Print(Line("  " + VatNames[item.Vat], Amount(item.Tax)));
+                            Print(Line("  " + string.Format(VatNames[item.Vat], VatPercent), Amount(item.Tax)));
                         }
                         WriteAmt(w, item.Cost);
                         WriteAmt(w, item.Tax);
@@ -158,20 +158,36 @@ namespace Stand
             decimal adjustment = ReadAmt(r);
             ReadBytes(r);
             item.Cost = Check((cost != 0 ? cost : Math.Round(item.Price * item.Quantity, 2)) + adjustment, c => c >= 0);
-            item.Tax = VatOf(item.Vat, item.Cost, _params[FfdVersion] == "1");
+            item.Tax = VatOf(item.Vat, item.Cost, _params[FfdVersion] == "1", VatPercent);
             return item;
         }
 
-        /// <summary>НДС по VatCodeType, как его считает драйвер (Draveren.Ecr.ReceiptEntry); для Vat0 и NoVat в ФФД 1.0 - сумма расчёта</summary>
-        static decimal VatOf(byte vat, decimal cost, bool ffd10)
+        /// <summary>НДС, входящий в сумму, по VatCodeType, как его считает драйвер (Draveren.Ecr.Correction.AddAmount); для Vat0 и NoVat в ФФД 1.0 - сумма расчёта</summary>
+        static decimal VatOf(byte vat, decimal cost, bool ffd10, decimal percent)
         {
             switch (vat)
             {
-                case 1: return Math.Round(cost * 18 / 100, 2);
-                case 2: return Math.Round(cost * 10 / 100, 2);
-                case 5: return Math.Round(cost * 18 / 118, 2);
+                case 1:
+                case 5: return Math.Round(cost * percent / (100 + percent), 2);
+                case 2:
                 case 6: return Math.Round(cost * 10 / 110, 2);
                 default: return ffd10 ? cost : 0;
+            }
+        }
+
+        /// <summary>Действующий процент НДС по параметру Vat_1102_1106, как его читает драйвер (Draveren.Ecr.Info.VatGeneralInfo)</summary>
+        decimal VatPercent
+        {
+            get
+            {
+                string value = _params[3];
+                byte variant;
+                DateTime from;
+                if (byte.TryParse(value, out variant))
+                    return variant == 1 ? 20 : 18;
+                if (DateTime.TryParseExact(value, "yyMMdd", Inv, System.Globalization.DateTimeStyles.None, out from))
+                    return Clock >= from ? 20 : 18;
+                return decimal.Parse(value.TrimEnd('%'), Inv);
             }
         }
 
@@ -218,7 +234,7 @@ namespace Stand
             if (change > 0)
                 Print(Line("СДАЧА", Amount(change)));
             foreach (var vat in rc.Items.Where(i => !i.Storned).GroupBy(i => i.Vat).OrderBy(g => g.Key))
-                Print(Line(VatNames[vat.Key], Amount(vat.Sum(i => i.Tax))));
+                Print(Line(string.Format(VatNames[vat.Key], VatPercent), Amount(vat.Sum(i => i.Tax))));
             Print(Line("СНО", Taxation(rc.Taxation)));
             Print(Line("ФН " + Fn.Id, "ФД " + number));
             Print(Line("ФП " + sign, Clock.ToString("dd.MM.yy HH:mm")));

@@ -130,7 +130,7 @@ namespace Draveren.Tests
             r.AddEntry(r.NewItemPriced(null, "Сахар", CmdExecutor.VatCodeType.Vat18Included, 118m, 1));
             r.AddPayment(CmdExecutor.TenderCode.Cash, 200m);
             r.Complete();
-            Assert.Equal(new[] { cash + 118m, sales + 118m, vat + 18m }, new[] { _ecr.Info.GetRegister(0), _ecr.Info.GetRegister(3), _ecr.Info.GetRegister(13) });
+            Assert.Equal(new[] { cash + 118m, sales + 118m, vat + 19.67m }, new[] { _ecr.Info.GetRegister(0), _ecr.Info.GetRegister(3), _ecr.Info.GetRegister(13) });
             Assert.Equal(receipts + 1, _ecr.Info.GetCounter(3));
         }
 
