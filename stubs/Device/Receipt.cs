@@ -158,6 +158,8 @@ namespace Stand
             decimal adjustment = ReadAmt(r);
             ReadBytes(r);
             item.Cost = Check((cost != 0 ? cost : Math.Round(item.Price * item.Quantity, 2)) + adjustment, c => c >= 0);
+            if (item.Price == 0)
+                item.Price = Math.Round(cost / item.Quantity, 2);
             item.Tax = VatOf(item.Vat, item.Cost, _params[FfdVersion] == "1", VatPercent);
             return item;
         }

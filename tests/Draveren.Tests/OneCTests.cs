@@ -205,7 +205,7 @@ namespace Draveren.Tests
             var printed = _device.WaitPrinted(from, "ФП " + c[5]);
             foreach (string line in new[] { "Сигареты", "Оплата связи", "Спасибо за покупку", "[QR: https://example.org/promo]" })
                 Assert.Contains(line, printed);
-            foreach (string[] line in new[] { new[] { "ПОКУПАТЕЛЬ", "buyer@example.org" }, new[] { "ИТОГ", "=250.00" }, new[] { "НАЛИЧНЫЕ", "=50.00" }, new[] { "БЕЗНАЛИЧНЫЕ", "=200.00" }, new[] { "НДС 20%", "=25.00" }, new[] { "СНО", "ОСН" } })
+            foreach (string[] line in new[] { new[] { "ПОКУПАТЕЛЬ", "buyer@example.org" }, new[] { "  1 x 150.00", "=150.00" }, new[] { "ИТОГ", "=250.00" }, new[] { "НАЛИЧНЫЕ", "=50.00" }, new[] { "БЕЗНАЛИЧНЫЕ", "=200.00" }, new[] { "НДС 20%", "=25.00" }, new[] { "СНО", "ОСН" } })
                 Assert.Contains(printed, l => l.StartsWith(line[0]) && l.EndsWith(line[1]));
 
             // код товара (1162) и платёжный агент (1222) с поставщиком (1224) позиций - в ФН
