@@ -59,7 +59,7 @@ namespace Stand
         public const int CashInCounter = 0, CashOutCounter = 1, NonFiscalCounter = 2;
         public readonly decimal[] Registers = new decimal[64];
         public readonly ushort[] Counters = new ushort[16];
-        /// <summary>Чеки за смену</summary>
+        /// <summary>Чеки, внесения и выплаты за смену</summary>
         public ushort ShiftDocCounter;
 
         string _header = string.Empty;
@@ -266,6 +266,8 @@ namespace Stand
                         byte[] answer;
                         w.Write(Fn.Exchange(fsCmd, r.ReadBytes((int)(r.BaseStream.Length - r.BaseStream.Position)), out answer));
                         w.Write(answer);
+                        if (fsCmd == (byte)Fs.Native.FsCmd.EndOpenShift && answer.Length > 0)
+                            ShiftDocCounter = 0;
                         if (Fn.Current != null)
                             _registration = Fn.Current;
                     }
@@ -328,6 +330,7 @@ namespace Stand
                 Registers[CashRegister] += income ? _doc.Sum : -_doc.Sum;
                 Registers[income ? CashInRegister : CashOutRegister] += _doc.Sum;
                 Counters[income ? CashInCounter : CashOutCounter]++;
+                ShiftDocCounter++;
                 if (_doc.Print)
                     Print(Line(income ? "ВНЕСЕНИЕ" : "ВЫПЛАТА", Amount(_doc.Sum)));
             }

@@ -211,7 +211,8 @@ namespace Stand
             var fd = new BinaryReader(new MemoryStream(FnCommand(FsCmd.EndReceipt, data.ToArray())));
             uint number = fd.ReadUInt32();
             uint sign = fd.ReadUInt32();
-            ShiftDocCounter = fd.ReadUInt16();
+            ushort inShift = fd.ReadUInt16();
+            ShiftDocCounter++;
             _receipt = null;
 
             Registers[CashRegister] += income ? cash : -cash;
@@ -226,7 +227,7 @@ namespace Stand
 
             w.Write(number);
             w.Write(sign);
-            w.Write(ShiftDocCounter);
+            w.Write(inShift);
             if (!rc.Print)
                 return;
             Print(Line("ИТОГ", Amount(total)));
