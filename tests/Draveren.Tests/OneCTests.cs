@@ -252,7 +252,7 @@ namespace Draveren.Tests
             Assert.Equal(new object[] { 2, 1, 2 }, new[] { state[1], state[2], state[3] });
             Assert.Contains("<BacklogDocumentsCounter>2</BacklogDocumentsCounter>", (string)state[4]);
 
-            Ok("ОтчетОТекущемСостоянииРасчетов", id, Cashier, null);
+            Assert.Contains("BacklogDocumentsCounter=\"2\" BacklogDocumentFirstNumber=\"1\"", (string)Ok("ОтчетОТекущемСостоянииРасчетов", id, Cashier, null)[2]);
             _device.WaitPrinted(from, "Непереданных ФД: 2");
             Ok("ОткрытьДенежныйЯщик", id);
             _device.WaitPrinted(from, "[ДЕНЕЖНЫЙ ЯЩИК 0 ОТКРЫТ]");

@@ -1024,17 +1024,24 @@ namespace Draveren.OneC
                             , [Expose("ВыходныеПараметры")] out string OutputParameters)
         {
             OutputParameters = null;
+            OfdStatus ost = null;
 
             bool rc = _safeRun(DeviceId, ecr =>
             {
                 DocIn input = XS.Deser<DocIn>(InputParameters);
                 var c = ecr.Service.BeginReportFs(input.CashierName);
 
+                ost = ecr.Info.OfdStatus;
                 c.Complete();
             });
             if (rc)
             {
-                var output = new CloseShiftOut();
+                var output = new CloseShiftOut()
+                {
+                    BacklogDocumentsCounter = ost.MessageCount,
+                    BacklogDocumentFirstNumber = ost.DocumentNumber,
+                    BacklogDocumentFirstDateTime = ost.DocumentDT
+                };
 
                 OutputParameters = XS.Ser(output, null);
             }
