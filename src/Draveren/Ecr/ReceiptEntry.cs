@@ -277,11 +277,11 @@ namespace Draveren.Ecr
                     }
                     if (value == 0m)
                     {
-                        this.Kind &= ~ItemFlags.Excise;
+                        this.Kind = ItemFlags.Regular;
                     }
                     else
                     {
-                        this.Kind |= ItemFlags.Excise;
+                        this.Kind = ItemFlags.Excise;
                     }
                     this._model2.ExciseAmount = value;
                 });
