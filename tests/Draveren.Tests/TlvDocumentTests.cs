@@ -35,6 +35,7 @@ namespace Draveren.Tests
             Assert.Equal(dt, readDt);
 
             string[] lines = wrapper.ToStringArray();
+            Assert.Contains(lines, l => l.TrimStart() == "[1000] Наименование документа:[Отчет об открытии смены]");
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[2] "));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1021] ") && l.Contains("Иванов И.И."));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1012] "));

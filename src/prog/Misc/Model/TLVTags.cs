@@ -172,7 +172,6 @@ namespace Draveren.Model
 
         #region Значения тегов
         /// <summary> Наименование документа </summary>
-        [TLVTagInfo(TlvType = TLVType.Byte, ClrType = typeof(bool))]
         [Description("Наименование документа")]
         Title = 1000,
 
