@@ -36,6 +36,7 @@ namespace Draveren.Tests
 
             string[] lines = wrapper.ToStringArray();
             Assert.Contains(lines, l => l.TrimStart() == "[1000] Наименование документа:[Отчет об открытии смены]");
+            Assert.DoesNotContain(lines, l => l.Contains("[65535]"));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[2] "));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1021] ") && l.Contains("Иванов И.И."));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1012] "));

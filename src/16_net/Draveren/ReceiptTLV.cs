@@ -301,7 +301,7 @@ namespace Draveren.Model
 
             if (_tlvType == TLVType.STLV)
             {
-                if (!_tlv.Tag.Equals(0xFFFF))
+                if (Convert.ToUInt16(_tlv.Tag) != 0xFFFF)
                 {
                     result.Add(string.Format("{0}[{1}] {2}:", sp, Convert.ToUInt16(_tlv.Tag), _description));
                     ident += 4;
