@@ -81,6 +81,7 @@ namespace Draveren.Examples
         static object Value(string token, Dictionary<string, object> values)
         {
             int n;
+            double d;
             bool b;
             if (token.StartsWith("\""))
                 return token.Substring(1);
@@ -92,6 +93,8 @@ namespace Draveren.Examples
                 return File.ReadAllText(token.Substring(1));
             if (int.TryParse(token, out n))
                 return n;
+            if (double.TryParse(token, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d))
+                return d;
             if (bool.TryParse(token, out b))
                 return b;
             return token;
