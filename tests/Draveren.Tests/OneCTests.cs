@@ -205,7 +205,7 @@ namespace Draveren.Tests
             var printed = _device.WaitPrinted(from, "ФП " + c[5]);
             foreach (string line in new[] { "Сигареты", "Оплата связи", "Спасибо за покупку", "[QR: https://example.org/promo]" })
                 Assert.Contains(line, printed);
-            foreach (string[] line in new[] { new[] { "ПОКУПАТЕЛЬ", "buyer@example.org" }, new[] { "ИТОГ", "=250.00" }, new[] { "НАЛИЧНЫЕ", "=50.00" }, new[] { "БЕЗНАЛИЧНЫЕ", "=200.00" }, new[] { "СНО", "ОСН" } })
+            foreach (string[] line in new[] { new[] { "ПОКУПАТЕЛЬ", "buyer@example.org" }, new[] { "  1 x 150.00", "=150.00" }, new[] { "ИТОГ", "=250.00" }, new[] { "НАЛИЧНЫЕ", "=50.00" }, new[] { "БЕЗНАЛИЧНЫЕ", "=200.00" }, new[] { "НДС 20%", "=25.00" }, new[] { "СНО", "ОСН" } })
                 Assert.Contains(printed, l => l.StartsWith(line[0]) && l.EndsWith(line[1]));
 
             // код товара (1162) и платёжный агент (1222) с поставщиком (1224) позиций - в ФН
@@ -252,7 +252,7 @@ namespace Draveren.Tests
             Assert.Equal(new object[] { 2, 1, 2 }, new[] { state[1], state[2], state[3] });
             Assert.Contains("<BacklogDocumentsCounter>2</BacklogDocumentsCounter>", (string)state[4]);
 
-            Ok("ОтчетОТекущемСостоянииРасчетов", id, Cashier, null);
+            Assert.Contains("BacklogDocumentsCounter=\"2\" BacklogDocumentFirstNumber=\"1\"", (string)Ok("ОтчетОТекущемСостоянииРасчетов", id, Cashier, null)[2]);
             _device.WaitPrinted(from, "Непереданных ФД: 2");
             Ok("ОткрытьДенежныйЯщик", id);
             _device.WaitPrinted(from, "[ДЕНЕЖНЫЙ ЯЩИК 0 ОТКРЫТ]");
