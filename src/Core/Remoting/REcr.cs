@@ -24,11 +24,6 @@ namespace Draveren.Remoting
             get { return _id; }
         }
 
-        internal EcrCtrl Ecr
-        {
-            get { return _ecr; }
-        }
-
         public string GetParameter(uint index)
         {
             return _ecr.Service.GetParameter((CmdExecutor.ParameterCode)index);
