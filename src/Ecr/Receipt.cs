@@ -214,8 +214,8 @@ namespace Draveren.Ecr
                     throw new EcrException("Storno cannot be applied to a storno");
                 }
                 ReceiptEntry it = new ReceiptEntry(Ecr, ri.Barcode, ri.Name, ri.VatCode, ri.Price, -ri.Quantity, ri.Cost);
-                ri.Disposition = EntryDisposition.Storned;
                 AddEntry(it);
+                ri.Disposition = EntryDisposition.Storned;
                 return it;
             });
         }
@@ -453,7 +453,7 @@ namespace Draveren.Ecr
                 Code = code,
                 Amount = Math.Abs(amount),
             };
-            if (Math.Sign(amount) > 0)
+            if (Math.Sign(amount) >= 0)
             {
                 remainder = Commands.CmdDocAddTender(t);
             }

@@ -87,7 +87,7 @@ namespace Draveren
             catch (System.Exception ex)
             {
                 Trace($"Error={ex.Message}; [source={ex.Source}]", new System.Diagnostics.StackFrame(skipCount));
-                this.Ecr.LogPos.Trace(ex);
+                this.Ecr.LogPos?.Trace(ex);
                 throw;
             }
         }
@@ -108,7 +108,7 @@ namespace Draveren
             catch (System.Exception ex)
             {
                 Trace($"Error={ex.Message}; [source={ex.Source}]", new System.Diagnostics.StackFrame(skipCount));
-                this.Ecr.LogPos.Trace(ex);
+                this.Ecr.LogPos?.Trace(ex);
                 throw;
             }
         }

@@ -152,7 +152,7 @@ namespace Draveren
                     ulong gtin2;
                     if (!gs.GetGTIN(out gtin2))
                     {
-                        throw new GS1Data.NoElementException("gtinGS1");
+                        return false;
                     }
                     string serial;
                     gs.GetSerial(out serial);

@@ -134,7 +134,7 @@ namespace Draveren
             try
             {
                 Elements =
-                    InternalParse(source);
+                    InternalParse(source).ToList();
                 using (IEnumerator<string> enumerator = Elements.GetEnumerator())
                 {
                     IsValid = enumerator.MoveNext();

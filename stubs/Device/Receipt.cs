@@ -185,7 +185,7 @@ namespace Stand
                 string value = _params[3];
                 byte variant;
                 DateTime from;
-                if (byte.TryParse(value, out variant))
+                if (byte.TryParse(value, out variant) && variant <= 1)
                     return variant == 1 ? 20 : 18;
                 if (DateTime.TryParseExact(value, "yyMMdd", Inv, System.Globalization.DateTimeStyles.None, out from))
                     return Clock >= from ? 20 : 18;

@@ -88,6 +88,17 @@ namespace Draveren.Tests
             Assert.Equal(2u, change.Complete().FiscalNumber);
             Assert.Equal("ООО Ромашка-2", Ecr.Info.RegInfo.OwnerName);
             Assert.Equal("7704358518", Ecr.Info.RegInfo.OfdTaxId);
+
+            // ФФД 1.1: причина перерегистрации - и при смене одного шифрования
+            Ecr.Service.SetParameter(CmdExecutor.ParameterCode.FfdVersion, "3");
+            using (var ecr = new EcrCtrl())
+            {
+                ecr.Init(_device.Connection);
+                change = ecr.Service.BeginRegChange(_cashier);
+                change.Mode.Encrypted = false;
+                Assert.Equal(3u, change.Complete().FiscalNumber);
+                Assert.False(ecr.Info.RegInfo.Mode.Encrypted);
+            }
         }
 
         [Fact]
@@ -150,6 +161,7 @@ namespace Draveren.Tests
             bad.AddTender(CmdExecutor.TenderCode.Cash, 90);
             Assert.Throws<EcrException>(() => bad.Complete());
 
+            Ecr.Service.SetParameter(CmdExecutor.ParameterCode.Vat_1102_1106, "20");   // ставка НДС числом
             var corr = Ecr.Shift.BeginCorrection(_cashier, ReceiptKind.Income, TaxationType.General);
             corr.Cause = new CorrectionCause { Name = "Предписание", Number = "12", DT = DateTime.Today };
             corr.Kind = CorrectionKind.Request;
@@ -158,7 +170,7 @@ namespace Draveren.Tests
             int from = _device.Printed;
             IFiscalRequisite fd = corr.Complete();
             Assert.Equal(new[] { 3u, 1u }, new[] { fd.FiscalNumber, (uint)fd.Number });
-            _device.WaitPrinted(from, "Чек коррекции");
+            Assert.Contains(_device.WaitPrinted(from, "ФД 3 ФП"), l => l.EndsWith("сумма НДС чека по ставке 20%:[16.67]"));
 
             ArchiveDoc doc;
             Assert.Equal(FsAnswer.Success, ((IArchive)Ecr.Draveren.FsDirect).GetDocument(3, out doc));

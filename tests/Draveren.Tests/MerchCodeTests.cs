@@ -34,7 +34,11 @@ namespace Draveren.Tests
             Assert.Equal(MerchCode.LabelKind.Unspecified, mc.MarkingType);
             Assert.Equal(0UL, mc.GTIN);
 
-            Assert.ThrowsAny<System.Exception>(() => MerchCode.TryParse(Bytes(GS + "21" + "ABC123xyz" + GS + "91" + "EE06"), out mc, Encoding.ASCII));
+            Assert.False(MerchCode.TryParse(Bytes(GS + "21" + "ABC123xyz" + GS + "91" + "EE06"), out mc, Encoding.ASCII));
+
+            GS1Data gs;
+            Assert.False(GS1Data.TryParse(Bytes("]d2" + "01" + "04600000000017" + "17" + "2612"), out gs, Encoding.ASCII));
+            Assert.NotNull(gs.ParseException);
         }
     }
 }

@@ -41,6 +41,8 @@ namespace Draveren.Tests
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1021] ") && l.Contains("Иванов И.И."));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1012] "));
             Assert.Contains(lines, l => l.TrimStart().StartsWith("[1041] ") && l.Contains("9999078900012345"));
+
+            Assert.Equal("Иванов И.И.", new TLVWrapper<TLVTag>(new FsTlv(TLVTag.Operator, "Иванов И.И.")).DisplayValue);
         }
     }
 }

@@ -451,12 +451,14 @@ namespace Draveren.Model
                         return true;
                     }
                 }
+                if (isRequired)
+                    throw new Exception(string.Format("Обязательный тег [{0}] не найден", tag));
                 return false;
             }
             else
             {
                 Type outputType = typeof (T);
-                if (outputType.IsArray && outputType.GetElementType().Equals(typeof (TLVWrapper<TLVTag>)))
+                if (outputType.IsArray && outputType.GetElementType().Equals(typeof (TLVWrapper<TTag>)))
                 {
                     output = (T) (Object) found.ToArray();
                 }
@@ -543,7 +545,7 @@ namespace Draveren.Model
             }
             if (typeof (TTag) == typeof (TLVTag))
             {
-                var tlv2 = (TLV<TLVTag>) Convert.ChangeType(_tlv, typeof (TLV<TLVTag>));
+                var tlv2 = (TLV<TLVTag>) (object) _tlv;
                 if (val is decimal)
                 {
                     var decimalValue = (decimal) val;

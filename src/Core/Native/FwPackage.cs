@@ -43,7 +43,7 @@ namespace Draveren.Native
                 for (int i = r.ReadByte(); i > 0; i--)
                 {
                     int len = r.ReadInt32();
-                    byte[] image = r.ReadBytes(len);
+                    byte[] image = r.ReadBytes(Math.Max(len, 0));
                     if (image.Length != len)
                         throw new EndOfStreamException();
                     Firmwares.Add(image);

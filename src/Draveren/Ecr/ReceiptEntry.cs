@@ -257,7 +257,7 @@ namespace Draveren.Ecr
         {
             get
             {
-                return this._model2.ExciseAmount;
+                return this._brifFfd ? 0m : this._model2.ExciseAmount;
             }
             set
             {
@@ -452,7 +452,7 @@ namespace Draveren.Ecr
         {
             get
             {
-                return this._brifFfd ? ItemPaymentKind.Prepay : this._model2.PaymentKind;
+                return this._brifFfd ? ItemPaymentKind.Payoff : this._model2.PaymentKind;
             }
             set
             {

@@ -58,10 +58,10 @@ namespace Draveren.Ecr
 				{
 					AgentPhone = Utils.ParsePhones(BankAgent.Phones),
 					AgentOperation = BankAgent.Operation,
-					OperatorName = BankAgent.Operator.Name,
-					OperatorTaxId = BankAgent.Operator.TaxId,
-					OperatorAddress = BankAgent.Operator.Address,
-					OperatorPhone = Utils.ParsePhones(BankAgent.Operator.Phones),
+					OperatorName = BankAgent.Operator?.Name,
+					OperatorTaxId = BankAgent.Operator?.TaxId,
+					OperatorAddress = BankAgent.Operator?.Address,
+					OperatorPhone = Utils.ParsePhones(BankAgent.Operator?.Phones),
 				},
 				SimpleAgent = Agent == null ? null : new Agent
 				{

@@ -116,10 +116,15 @@ namespace Draveren.Ecr
 			// Независимо от изменения:
 			result |= SelectReason(this.Excise, beforeEdit.Excise, RegChangeReasonEx.Others, RegChangeReasonEx.Others);
 			result |= SelectReason(this.Service, beforeEdit.Service, RegChangeReasonEx.Others, RegChangeReasonEx.Others);          
+			result |= SelectReason(this.Encrypted, beforeEdit.Encrypted, RegChangeReasonEx.Others, RegChangeReasonEx.Others);
 
 			if (this.SCO != null  && beforeEdit.SCO != null && this.SCO.ScoId != beforeEdit.SCO.ScoId)
 			{
 				result |= RegChangeReasonEx.ScoId;
+			}
+			if (this.SCO != null && beforeEdit.SCO != null && this.SCO.RemotePrinter != beforeEdit.SCO.RemotePrinter)
+			{
+				result |= RegChangeReasonEx.Others;
 			}
 
 			return result;

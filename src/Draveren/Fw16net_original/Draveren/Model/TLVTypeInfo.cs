@@ -100,7 +100,7 @@ namespace Draveren.Model {
             if (_clrType.Equals(typeof(string))) {
                 if (_length < 3 || _length > 256) { throw new Exception("Не задано или задано неверное значение длинны для типа String. Поле '" + _clrName + "'"); }
             }
-            if (!_clrType.IsClass && !_clrType.Equals(typeof(string)) && !_clrType.Equals(typeof(decimal)) && _length != 0) { throw new Exception("Значение длины не может быть задано для типов отличных от String, Decimal"); }
+            if (!_clrType.IsClass && !_clrType.Equals(typeof(string)) && !_clrType.Equals(typeof(decimal)) && !_clrType.Equals(typeof(decimal?)) && _length != 0) { throw new Exception("Значение длины не может быть задано для типов отличных от String, Decimal"); }
             if (_tlvType != TLVType.Auto) {
                 if (!(_clrType == typeof(decimal) || _clrType == typeof(decimal?) || (_clrType == typeof(string) && _tlvType == TLVType.Byte))) {
                     throw new Exception("Не допускается явное указание tlv-типа, кроме полей типа Decimal и String(tlv-тип Byte). Поле '" + _fi.DeclaringType.Name + "." + _clrName + "'");

@@ -29,7 +29,7 @@ namespace Draveren.Ecr
                 DateTime dtVat18;
 
                 //Простые значения 1 - Действует НСД=20% и 0 - 18%
-                if (byte.TryParse(Vat_1102_1106_value, out percentVarient))
+                if (byte.TryParse(Vat_1102_1106_value, out percentVarient) && percentVarient <= 1)
                 {
                     Percent = (percentVarient == 1) ? 20 : 18;
                     return;

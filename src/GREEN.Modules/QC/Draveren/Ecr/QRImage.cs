@@ -45,7 +45,8 @@ namespace Draveren.Ecr
             byte[]  src = System.Text.Encoding.UTF8.GetBytes(text);
 
             //Подбор размера модуля и уровня коррекции под желаемую ширину QR-кода
-            CalcBestPrinterParams(src, _size, out moduleSize, out errorLevel);
+            if (!CalcBestPrinterParams(src, _size, out moduleSize, out errorLevel))
+                throw new EcrException("Данные не помещаются в QR-код");
             return this.BuildPrtData(src , moduleSize , errorLevel , _hAlignment);
         }
         private bool CalcBestPrinterParams(byte[] src, byte desiredWidth, out byte moduleSize, out byte errorLevel)
