@@ -137,6 +137,29 @@ namespace Draveren.Tests
             _device.Ecr.Service.LoadPictures(new[] { bmp, png });   // те же картинки уже загружены: REcr.LoadPictures обновил кэш картинок ККТ
             _device.Ecr.Commands.CmdOpenDrawer(1);
             Assert.Equal(new[] { "[ЗАГРУЖЕНЫ КАРТИНКИ: 2 шт. 40x24, 40x24]", "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]" }, _device.WaitPrinted(from, "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]"));
+
+            // светлый цвет (оранжевый) - белые точки
+            string orange = Path.Combine(_folder, "orange.bmp");
+            using (var image = new Bitmap(8, 8))
+            {
+                using (var g = Graphics.FromImage(image))
+                    g.Clear(Color.FromArgb(255, 120, 0));
+                image.Save(orange, ImageFormat.Bmp);
+            }
+            Assert.All(new PictureUtilite(null).BuildPicturesData(new[] { orange }, 576).Skip(8), b => Assert.Equal(0, b));
+
+            // в заголовке - число записанных картинок: третья не помещается в память принтера, незагруженные (заменители) - не больше 8
+            string big = Path.Combine(_folder, "big.pim");
+            using (var w = new BinaryWriter(File.Create(big)))
+            {
+                w.Write(576);
+                w.Write(2304);
+                w.Write(new byte[576 * 2304]);
+            }
+            Assert.Equal(2, new PictureUtilite(null).BuildPicturesData(new[] { big, big, big }, 576)[2]);
+            from = _device.Printed;
+            _device.Ecr.Service.LoadPictures(Enumerable.Repeat(Path.Combine(_folder, "none.bmp"), 9).ToArray());
+            Assert.StartsWith("[ЗАГРУЖЕНЫ КАРТИНКИ: 8 шт. 8x8,", _device.WaitPrinted(from, "КАРТИНКИ").Single());
         }
 
         [Fact]

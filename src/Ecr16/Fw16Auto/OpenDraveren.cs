@@ -166,7 +166,7 @@ namespace Draveren.Automation
 
         protected override void ProcessRecord()
         {
-            if (_knownExtentions.FindIndex(ext => ext == FileInfo.Extension) < 0)
+            if (_knownExtentions.FindIndex(ext => string.Equals(ext, FileInfo.Extension, StringComparison.OrdinalIgnoreCase)) < 0)
             {
                 WriteWarning($"Не поддерживаемое расширение имени фала [{FileInfo}]");
                 return;

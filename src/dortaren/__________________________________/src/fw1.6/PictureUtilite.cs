@@ -50,7 +50,7 @@ namespace Draveren
                 int pictureWidth;
                 try
                 {
-                    if (Path.GetExtension(filePath) == ".pim")
+                    if (string.Equals(Path.GetExtension(filePath), ".pim", StringComparison.OrdinalIgnoreCase))
                         arrToPrinter = PrepPim(filePath, out pictureWidth);
                     else
                         arrToPrinter = PrepImage(filePath, maxPrtWidth, out pictureWidth);
@@ -64,6 +64,8 @@ namespace Draveren
                 {
                     Trace(ex);
                     Trace("Картинка [" + filePath + "] не загружена. Используется заменитель");
+                    if (++cnt > 8)
+                        break;
                     byte dum = 255;
                     arrToPrinter = new byte[] { dum, dum, dum, dum, dum, dum, dum, dum };
                     pictureWidth = 8;
@@ -73,6 +75,7 @@ namespace Draveren
                 if (delta < 0 && -delta < arrToPrinter.Length)
                 {
                     Trace(string.Format("Картинка [{0}] размером [{1} байт] не поместится в остаток памяти принтера {2}. Пропускаем", filePath, arrToPrinter.Length, -delta));
+                    cnt--;
                     continue;
                 }
                 bw.Write((Int16)pictureWidth);
@@ -80,6 +83,8 @@ namespace Draveren
                 bw.Write(arrToPrinter);
                 loadedLength += arrToPrinter.Length;
             }
+            bw.Seek(2, SeekOrigin.Begin);
+            bw.Write((Int16)Math.Min(cnt, 8)); // пропущенные картинки не записаны
             return ms.ToArray();
         }
 
@@ -116,8 +121,8 @@ namespace Draveren
                     for (int c = 0; c < bmpBWbuf.Width; c++)
                     {
                         bufBW[d * locker2.Stride + c] =
-                            (byte)(bufRGB[d * locker.Stride + 3 * c] * 0.30 + bufRGB[d * locker.Stride + 3 * c + 1] * 0.59 +
-                                   bufRGB[d * locker.Stride + 3 * c + 2] * 0.11);
+                            (byte)(bufRGB[d * locker.Stride + 3 * c] * 0.11 + bufRGB[d * locker.Stride + 3 * c + 1] * 0.59 +
+                                   bufRGB[d * locker.Stride + 3 * c + 2] * 0.30);
                     }
                 }
                 Marshal.Copy(bufBW, 0, locker2.Scan0, bufBW.Length);
