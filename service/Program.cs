@@ -47,7 +47,15 @@ namespace Draveren.RemoteService
                 while (true)
                 {
                     IPEndPoint from = null;
-                    byte[] request = udp.Receive(ref from);
+                    byte[] request;
+                    try
+                    {
+                        request = udp.Receive(ref from);
+                    }
+                    catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+                    {
+                        continue;   // спросивший закрылся раньше, чем пришёл ответ
+                    }
                     if (Encoding.ASCII.GetString(request) == Fw16UdpDetector.Request)
                         udp.Send(request, request.Length, from);
                 }

@@ -74,6 +74,7 @@ namespace Draveren.Examples
                     Console.WriteLine("  [{0}] = {1}", i, pars[i]);
                 }
             }
+            input.Dispose();
             ((IInitDone)addIn).Done();
             return 0;
         }

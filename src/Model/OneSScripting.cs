@@ -71,6 +71,10 @@ namespace Draveren.OneC
 		/// </summary>
 		protected static StreamWriter _tracer = null;
 		/// <summary>
+		/// Count of initialized instances sharing the log file
+		/// </summary>
+		private static int _tracerUsers;
+		/// <summary>
         /// Method [Init] connection-object may be IAsyncEvent and IStatusLine, store it for use in heir object
         /// </summary>
         private IAsyncEvent asyncevent;
@@ -113,13 +117,13 @@ namespace Draveren.OneC
 		{
 			get { return statusline; }
 		}
-		private T _loggedRun<T>(Func<T> func)
+		private T _loggedRun<T>(Func<T> func, int skipFrames = 1)
 		{
 			try
 			{
 				if (_tracer != null)
 				{
-					var frame = new StackFrame(1); // caller info
+					var frame = new StackFrame(skipFrames); // caller info
 					string info = GetType().FullName + ":" + frame.GetMethod()?.Name;
 					_tracer.WriteLine($"{DateTime.Now.TimeOfDay}\t{info}");
 				}
@@ -133,7 +137,7 @@ namespace Draveren.OneC
 		}
 		private void _loggedRun(Action action)
 		{
-			this._loggedRun(new Func<object>(() => { action(); return null; }));
+			this._loggedRun(new Func<object>(() => { action(); return null; }), 2);
 		}
 
 		private string _logRoot;
@@ -154,6 +158,7 @@ namespace Draveren.OneC
 				_tracer.AutoFlush = true;
 				_tracer.WriteLine(DateTime.Now);
 			}
+			_tracerUsers++;
 			_tracer.WriteLine(new string('-', 40));
 			this._loggedRun(() => 
 			{ 
@@ -186,7 +191,7 @@ namespace Draveren.OneC
 				if (DoneEvent != null)
 					DoneEvent();
 			});
-			_tracer.Close(); _tracer = null;
+			if (--_tracerUsers == 0) { _tracer.Close(); _tracer = null; }
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;  //Dictionary
 using System.IO;  //StringWriter
 using System.Xml.Serialization; //XmlSerializer & Co
 
@@ -11,6 +12,11 @@ namespace Draveren.OneC
 public static class XS 
 {
    /// <summary>
+   /// serializers with a root name: each one builds an assembly of its own, so they are kept
+   /// </summary>
+   static readonly Dictionary<Tuple<Type, string>, XmlSerializer> _rootSerializers = new Dictionary<Tuple<Type, string>, XmlSerializer>();
+
+   /// <summary>
    /// serialize instance into xml string
    /// </summary>
    /// <param name="instance">instance to serialize</param>
@@ -18,10 +24,11 @@ public static class XS
    public static string Ser(object instance, string rootName = null)
    {
       Type type = instance.GetType();
-      XmlSerializer xmlSer =
-         rootName == null ? new XmlSerializer( type ) :
-         new XmlSerializer( type, new XmlRootAttribute( rootName ) )
-      ;
+      XmlSerializer xmlSer = null;
+      if ( rootName == null ) xmlSer = new XmlSerializer( type );
+      else lock ( _rootSerializers )
+         if ( !_rootSerializers.TryGetValue( Tuple.Create( type, rootName ), out xmlSer ) )
+            _rootSerializers[Tuple.Create( type, rootName )] = xmlSer = new XmlSerializer( type, new XmlRootAttribute( rootName ) );
       StringWriter sw = new StringWriter();
       xmlSer.Serialize(sw, instance);
       return sw.ToString();

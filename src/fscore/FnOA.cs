@@ -30,7 +30,7 @@ namespace Draveren.OA {
         }
         IFiscalRequisite INonfiscalDocOA.Close(byte cut)
         {
-            return _ctx.LoggedRun(() => _ffdVersion < 3 ? _corr.Complete() : _rcpt.Complete());
+            return _ctx.LoggedRun(() => _ffdVersion < 3 ? _corr.Complete() : _rcpt.Complete((CmdExecutor.DocEndMode)cut));
         }
         public void PrintText(string TextToPrint)
         {

@@ -190,6 +190,8 @@ namespace Draveren.Tests
             {
                 Assert.True(oneC.Open(out id), LastError(oneC));
                 int from = _device.Printed;
+                Assert.False(oneC.PrintTextDocument(id, "<Document><Positions><Barcode BarcodeType=\"EAN13\" Barcode=\"12345\"/></Positions></Document>"));
+                Assert.False(oneC.CashInOutcome(id, "", -1e9));   // выплата больше наличных в кассе
                 Assert.True(oneC.PrintTextDocument(id, "<Document><Positions><TextString Text=\"Строка текстового документа\"/>"
                     + "<Barcode BarcodeType=\"QR\" Barcode=\"https://example.org/doc\"/></Positions></Document>"), LastError(oneC));
                 Assert.True(oneC.CashInOutcome(id, "", 10.0), LastError(oneC));

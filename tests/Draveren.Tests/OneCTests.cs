@@ -119,6 +119,11 @@ namespace Draveren.Tests
             Assert.False((bool)Call("ПолучитьДополнительныеДействия", actions));
             Assert.Equal("<Actions/>", actions[0]);
             Assert.True(File.Exists(Path.Combine(Utils.LocalAppDataFolder, "Draveren1C.log")));
+
+            IInitDone other = new OneC.Ecr();   // второй экземпляр компоненты выгружается, первый работает дальше
+            other.Init(new Connection());
+            other.Done();
+            Assert.Equal("Нет ошибок", Error());
         }
 
         [Fact]

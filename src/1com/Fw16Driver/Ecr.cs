@@ -55,7 +55,7 @@ namespace Draveren.OneC
         [Expose("ПолучитьНомерВерсии")]
         public string GetVersion()
         {
-            return FileVersionInfo.GetVersionInfo(Assembly.GetCallingAssembly().Location).FileVersion.ToString();
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
         }
 
         [Expose("ПолучитьОписание")]
@@ -168,6 +168,7 @@ namespace Draveren.OneC
 
                 if (sott.Info.FfdVersion < 2)
                 {
+                    sott.Dispose();
                     throw new Exception("ККТ не поддерживает версию ФФД 1.05");
                 }
 
@@ -851,41 +852,50 @@ namespace Draveren.OneC
                 {
                     TaxId = par.CashierTaxId
                 }, paymentType, taxationType);
-                foreach (var tender in new[]
-                        {new Tender
-                            {
-                                Code = Native.CmdExecutor.TenderCode.Cash,
-                                Amount = input.Payments.Cash
-                            }
-                            , new Tender
-                            {
-                                Code = Native.CmdExecutor.TenderCode.NonCash1,
-                                Amount  = input.Payments.NonCash
-                            }
-                            , new Tender
-                            {
-                                Code = Native.CmdExecutor.TenderCode.PrePaid,
-                                Amount  = input.Payments.Advance
-                            }
-                            , new Tender
-                            {
-                                Code = Native.CmdExecutor.TenderCode.PostPaid,
-                                Amount  = input.Payments.Credit
-                            }
-                            , new Tender
-                            {
-                                Code = Native.CmdExecutor.TenderCode.Other,
-                                Amount  = input.Payments.Other
-                            }
-                        })
+                IFiscalRequisite frd;
+                try
                 {
-                    if (tender.Amount > 0)
+                    foreach (var tender in new[]
+                            {new Tender
+                                {
+                                    Code = Native.CmdExecutor.TenderCode.Cash,
+                                    Amount = input.Payments.Cash
+                                }
+                                , new Tender
+                                {
+                                    Code = Native.CmdExecutor.TenderCode.NonCash1,
+                                    Amount  = input.Payments.NonCash
+                                }
+                                , new Tender
+                                {
+                                    Code = Native.CmdExecutor.TenderCode.PrePaid,
+                                    Amount  = input.Payments.Advance
+                                }
+                                , new Tender
+                                {
+                                    Code = Native.CmdExecutor.TenderCode.PostPaid,
+                                    Amount  = input.Payments.Credit
+                                }
+                                , new Tender
+                                {
+                                    Code = Native.CmdExecutor.TenderCode.Other,
+                                    Amount  = input.Payments.Other
+                                }
+                            })
                     {
-                        crrDoc.AddTender(tender.Code, tender.Amount);
+                        if (tender.Amount > 0)
+                        {
+                            crrDoc.AddTender(tender.Code, tender.Amount);
+                        }
                     }
+                    crrDoc.AddAmount(VatCode.NoVat, crrDoc.TotalaPaid);
+                    frd = crrDoc.Complete();
                 }
-                crrDoc.AddAmount(VatCode.NoVat, crrDoc.TotalaPaid);
-                var frd = crrDoc.Complete();
+                catch (Exception)
+                {
+                    ecr.Service.AbortDoc(Native.CmdExecutor.DocEndMode.Default);
+                    throw;
+                }
                 var shiftInfo = ecr.Shift.GetInfo();
                 checkNumber = (int)frd.FiscalNumber;
                 sessionNumber = shiftInfo.Number;
@@ -910,20 +920,28 @@ namespace Draveren.OneC
 
                 var input = XS.Deser<DocumentPackage>(documentPackage);
                 var doc = ecr.Shift.BeginNonFiscal(Native.CmdExecutor.NFDocType.Report);
-                foreach (var item in input.Positions)
+                try
                 {
-                    if (item is TextPostion)
+                    foreach (var item in input.Positions)
                     {
-                        var text = item as TextPostion;
-                        doc.PrintText(text.Text);
+                        if (item is TextPostion)
+                        {
+                            var text = item as TextPostion;
+                            doc.PrintText(text.Text);
+                        }
+                        else if (item is BarcodePostion)
+                        {
+                            var barcode = item as BarcodePostion;
+                            PrintCodeImage(ecr, barcode);
+                        }
                     }
-                    else if (item is BarcodePostion)
-                    {
-                        var barcode = item as BarcodePostion;
-                        PrintCodeImage(ecr, barcode);
-                    }
+                    doc.Complete(Native.CmdExecutor.DocEndMode.Default);
                 }
-                doc.Complete(Native.CmdExecutor.DocEndMode.Default);
+                catch (Exception)
+                {
+                    ecr.Service.AbortDoc(Native.CmdExecutor.DocEndMode.Default);
+                    throw;
+                }
             });
         }
 
@@ -946,12 +964,20 @@ namespace Draveren.OneC
                 decimal damount = Convert.ToDecimal(Math.Abs(Amount));
 
                 var x = ecr.Shift.BeginNonFiscal(docType);
-                x.AddTender(new Tender
+                try
                 {
-                    Code = Native.CmdExecutor.TenderCode.Cash,
-                    Amount = damount
-                });
-                x.Complete(Native.CmdExecutor.DocEndMode.Default);
+                    x.AddTender(new Tender
+                    {
+                        Code = Native.CmdExecutor.TenderCode.Cash,
+                        Amount = damount
+                    });
+                    x.Complete(Native.CmdExecutor.DocEndMode.Default);
+                }
+                catch (Exception)
+                {
+                    ecr.Service.AbortDoc(Native.CmdExecutor.DocEndMode.Default);
+                    throw;
+                }
             });
         }
 

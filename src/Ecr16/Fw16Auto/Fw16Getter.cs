@@ -110,12 +110,20 @@ namespace Draveren.Automation
         private static REcr LocalInit(LocalInitDelegate init)
         {
             var ecr = new EcrCtrl();
-            init(ecr);
+            try
+            {
+                init(ecr);
 
-            var result = new REcr(ecr, ecr.Info.EcrInfo.Id);
+                var result = new REcr(ecr, ecr.Info.EcrInfo.Id);
 
-            _instances.Add(result.ConnectionId, result);
-            return result;
+                _instances.Add(result.ConnectionId, result);
+                return result;
+            }
+            catch
+            {
+                ecr.Dispose();
+                throw;
+            }
         }
 
         internal static IEnumerable<REcr> LocalGet(string connectionId)

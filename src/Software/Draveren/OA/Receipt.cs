@@ -20,7 +20,7 @@ namespace Draveren.OA
         {
             return _rcpt.LoggedRun(() =>
             {
-                return _rcpt.Complete();
+                return _rcpt.Complete((CmdExecutor.DocEndMode)cut);
             });
         }
 
