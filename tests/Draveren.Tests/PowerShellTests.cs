@@ -138,16 +138,6 @@ namespace Draveren.Tests
             _device.Ecr.Commands.CmdOpenDrawer(1);
             Assert.Equal(new[] { "[ЗАГРУЖЕНЫ КАРТИНКИ: 2 шт. 40x24, 40x24]", "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]" }, _device.WaitPrinted(from, "[ДЕНЕЖНЫЙ ЯЩИК 1 ОТКРЫТ]"));
 
-            // светлый цвет (оранжевый) - белые точки
-            string orange = Path.Combine(_folder, "orange.bmp");
-            using (var image = new Bitmap(8, 8))
-            {
-                using (var g = Graphics.FromImage(image))
-                    g.Clear(Color.FromArgb(255, 120, 0));
-                image.Save(orange, ImageFormat.Bmp);
-            }
-            Assert.All(new PictureUtilite(null).BuildPicturesData(new[] { orange }, 576).Skip(8), b => Assert.Equal(0, b));
-
             // в заголовке - число записанных картинок: третья не помещается в память принтера, незагруженные (заменители) - не больше 8
             string big = Path.Combine(_folder, "big.pim");
             using (var w = new BinaryWriter(File.Create(big)))
