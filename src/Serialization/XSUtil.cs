@@ -24,11 +24,14 @@ public static class XS
    public static string Ser(object instance, string rootName = null)
    {
       Type type = instance.GetType();
-      XmlSerializer xmlSer = null;
+      XmlSerializer xmlSer;
       if ( rootName == null ) xmlSer = new XmlSerializer( type );
       else lock ( _rootSerializers )
-         if ( !_rootSerializers.TryGetValue( Tuple.Create( type, rootName ), out xmlSer ) )
-            _rootSerializers[Tuple.Create( type, rootName )] = xmlSer = new XmlSerializer( type, new XmlRootAttribute( rootName ) );
+      {
+         var key = Tuple.Create( type, rootName );
+         if ( !_rootSerializers.TryGetValue( key, out xmlSer ) )
+            _rootSerializers[key] = xmlSer = new XmlSerializer( type, new XmlRootAttribute( rootName ) );
+      }
       StringWriter sw = new StringWriter();
       xmlSer.Serialize(sw, instance);
       return sw.ToString();
