@@ -1,4 +1,4 @@
-// Стенд вместо аппаратуры ККТ: фискальный накопитель (ФН); ответы в раскладке протокола ФН (как их читает DataReader.ReadTo, src/fslib/FsBase.cs).
+// Стенд вместо аппаратуры ККТ: фискальный накопитель (ФН); ответы в раскладке протокола ФН (как их читает DataReader.ReadTo, src/Fs/Native/FsBase.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
