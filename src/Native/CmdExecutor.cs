@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Draveren.Model;
 using Fs.Native;
 
 namespace Draveren.Native

@@ -1,13 +1,7 @@
 using System;
 using System.IO;
-using System.Web;
-using System.Web.Services.Protocols;
 using System.Reflection;
-using System.Text;
-using System.ComponentModel.Design;
-using System.Security;
 using Draveren.Model;
-using Draveren.Native;
 
 namespace Fs.Native
 {

@@ -1,5 +1,3 @@
-using Draveren;
-
 namespace Fs.Native
 {
     public enum MessageReadStatusType : byte

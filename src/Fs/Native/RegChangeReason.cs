@@ -1,4 +1,3 @@
-using Draveren;
 using System.ComponentModel;
 
 namespace Fs.Native

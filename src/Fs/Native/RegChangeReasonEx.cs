@@ -1,4 +1,3 @@
-using Draveren;
 using System;
 using System.ComponentModel;
 
