@@ -834,16 +834,3 @@ namespace Fs.Native
 		}
 	}
 }
-
-namespace System.Runtime.CompilerServices
-{
-	using System;
-
-	/// <summary>
-	/// Indicates that a method is an extension method, or that a class or assembly contains extension methods.
-	/// </summary>
-	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Class | AttributeTargets.Assembly)]
-	sealed class ExtensionAttribute : Attribute
-	{
-	}
-}
