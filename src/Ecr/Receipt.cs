@@ -509,7 +509,7 @@ namespace Draveren.Ecr
 
         private CmdExecutor.DocEndRetuns EndReceipt(CmdExecutor.DocEndMode mode)
         {
-            (Ecr.Fdm as Native.FDExecutor)._addFD(_model);
+            (Ecr.Fdm as Native.FDExecutor).AddFD(_model);
             return Commands.CmdDocEnd(_model, mode);
         }
 

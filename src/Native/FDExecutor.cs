@@ -83,7 +83,7 @@ namespace Draveren.Native
         }
 
         /// <summary>Передаёт в ФН TLV чека перед его завершением</summary>
-        internal void _addFD(FiscalDocument model)
+        internal void AddFD(FiscalDocument model)
         {
             model._ecrFfdVersion = _ecr.Info.FfdVersion;
             AddTlv(model);
