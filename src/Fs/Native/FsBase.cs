@@ -283,7 +283,7 @@ namespace Fs.Native
 	public class OfdStatus
 	{
 		public ExchangeStatusType ExchageStatus;
-		public Boolean Connected { get { return (this.ExchageStatus & Fs.Native.ExchangeStatusType.Connected) == Fs.Native.ExchangeStatusType.Connected; } }
+		public Boolean Connected { get { return (this.ExchageStatus & ExchangeStatusType.Connected) == ExchangeStatusType.Connected; } }
 		public MessageReadStatusType MessageReadStatus;
 		public Boolean HasPending { get { return MessageCount > 0; } }
 		public ushort MessageCount;
@@ -572,8 +572,7 @@ namespace Fs.Native
 						throw new Exception(String.Format("clr-тип {0} для {1}:{2} должен иметь атрибут, указывающий размер данных для ФР", fInfo.FieldType, tType, fInfo.Name));
 					if (fValue == null)
 						throw new Exception(String.Format("clr-тип {0} для {1}:{2} не может принимать значение null. Можно указать String.Empty", fInfo.FieldType, tType, fInfo.Name));
-					Char[] array = (aAsciiAttr[0] as ASCIIAttribute).Format(fValue);
-					Write(array);
+					Write((aAsciiAttr[0] as ASCIIAttribute).Format(fValue));
 				}
 				else if (fType.IsClass)
 				{
@@ -682,7 +681,7 @@ namespace Fs.Native
 
 		public DateTime ReadDateTime(bool bDateOnly)
 		{
-			Int32 y = (Int32)ReadByte() + 2000;
+			Int32 y = ReadByte() + 2000;
 			Int32 M = ReadByte();
 			Int32 d = ReadByte();
 			Int32 h = bDateOnly ? 0 : ReadByte();
@@ -708,7 +707,7 @@ namespace Fs.Native
 				if (fType.IsArray)
 				{
 					var array = oValue as Array;
-					rawSize = array == null || array.Length == 0 ? (int)(BaseStream.Length - BaseStream.Position) : (oValue as Array).Length;
+					rawSize = array == null || array.Length == 0 ? (int)(BaseStream.Length - BaseStream.Position) : array.Length;
 				}
 
 				if (fType.Equals(typeof(TLVTag)))
