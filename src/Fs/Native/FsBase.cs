@@ -532,7 +532,7 @@ namespace Fs.Native
 			foreach (FieldInfo fInfo in tType.GetFields())
 			{
 				Boolean deepOnes = false ;
-				Int64 before0 = BaseStream.Position;
+				Int64 before = BaseStream.Position;
 				Object fValue = fInfo.GetValue(fsIn);
 				Type fType = fInfo.FieldType;
 				if (fType.IsEnum)
@@ -586,9 +586,9 @@ namespace Fs.Native
 				if (!deepOnes)
 				{
 					Int64 after = BaseStream.Position;
-					Byte[] fieldData = new Byte[after - before0];
-					BaseStream.Seek(before0 - after, SeekOrigin.Current);
-					BaseStream.Read(fieldData, 0, (Int32)(after - before0));
+					Byte[] fieldData = new Byte[after - before];
+					BaseStream.Seek(before - after, SeekOrigin.Current);
+					BaseStream.Read(fieldData, 0, (Int32)(after - before));
 					sd.AddInParam(fInfo, fValue, fieldData);
 				}
 			}
@@ -699,7 +699,7 @@ namespace Fs.Native
 			{
 				if (BaseStream.Position == BaseStream.Length)
 					break;
-				Int64 before0 = BaseStream.Position;
+				Int64 before = BaseStream.Position;
 				Type fType = fInfo.FieldType;
 				Object oValue = fInfo.GetValue(fsOut);
 
@@ -824,9 +824,9 @@ namespace Fs.Native
 				fInfo.SetValue(fsOut, oValue);
 
 				Int64 after = BaseStream.Position;
-				Byte[] fieldData = new Byte[after-before0];
-				BaseStream.Seek(before0 - after, SeekOrigin.Current);
-				BaseStream.Read(fieldData, 0, (Int32)(after - before0));
+				Byte[] fieldData = new Byte[after-before];
+				BaseStream.Seek(before - after, SeekOrigin.Current);
+				BaseStream.Read(fieldData, 0, (Int32)(after - before));
 				if (sd!= null)
 					sd.AddOutParam(fInfo, oValue, fieldData, recursionCount);
 			}
