@@ -194,9 +194,9 @@ namespace Draveren.Native
             date = a.DateEnd;
             return rc;
         }
-        public FsAnswer GetVersion(out VersionData versin)
+        public FsAnswer GetVersion(out VersionData version)
         {
-            return Exchange(FsCmd.GetVersion, null, versin = new VersionData());
+            return Exchange(FsCmd.GetVersion, null, version = new VersionData());
         }
         public FsAnswer GetErrorDetails(out byte[] details)
         {
