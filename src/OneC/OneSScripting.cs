@@ -452,8 +452,5 @@ namespace Draveren.OneC
 			var values = pParams;
 			this._loggedRun(() => { return _exposeMethods[methodNum].Info.Invoke(this, values); });
 		}
-
-		private delegate void Action();
-		private delegate T Func<T>();
 	}
 }
