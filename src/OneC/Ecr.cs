@@ -25,7 +25,7 @@ namespace Draveren.OneC
 
         private Dictionary<string, object> _settingValues;
 
-        private EcrCtrl _this(string id)
+        private EcrCtrl _getInstance(string id)
         {
             if (_instances.ContainsKey(id))
             {
@@ -207,7 +207,7 @@ namespace Draveren.OneC
             _lastError = null;
             try
             {
-                EcrCtrl sott = _this(DeviceID);
+                EcrCtrl sott = _getInstance(DeviceID);
                 _instances.Remove(DeviceID);
                 sott.Dispose();
                 return true;
@@ -316,7 +316,7 @@ namespace Draveren.OneC
             {
                 var sf = new StackFrame(1);
                 traceMark = "~~~" + GetType().FullName + ":" + sf.GetMethod()?.Name + "~~~";
-                sott = _this(deviceId);
+                sott = _getInstance(deviceId);
                 sott.Trace(traceMark + " ENTER");
                 action(sott);
                 return true;
