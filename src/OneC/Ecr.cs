@@ -162,26 +162,26 @@ namespace Draveren.OneC
             _lastError = null;
             try
             {
-                EcrCtrl sott = new EcrCtrl();
-                sott.CommonSettings.LogRoot = LogRoot;
-                sott.Init(SettingValues[_snConnectionString].ToString());
+                EcrCtrl ecr = new EcrCtrl();
+                ecr.CommonSettings.LogRoot = LogRoot;
+                ecr.Init(SettingValues[_snConnectionString].ToString());
 
-                if (sott.Info.FfdVersion < 2)
+                if (ecr.Info.FfdVersion < 2)
                 {
-                    sott.Dispose();
+                    ecr.Dispose();
                     throw new Exception("ККТ не поддерживает версию ФФД 1.05");
                 }
 
                 // Успешное завершение
-                DeviceID = sott.Info.EcrInfo.Id;
+                DeviceID = ecr.Info.EcrInfo.Id;
 
                 if (_instances.ContainsKey(DeviceID))
                 {
-                    sott.Dispose();
+                    ecr.Dispose();
                     throw new Exception("Already opened");
                 }
 
-                _instances.Add(DeviceID, sott);
+                _instances.Add(DeviceID, ecr);
             }
             catch (Exception e)
             {
@@ -207,9 +207,9 @@ namespace Draveren.OneC
             _lastError = null;
             try
             {
-                EcrCtrl sott = _getInstance(DeviceID);
+                EcrCtrl ecr = _getInstance(DeviceID);
                 _instances.Remove(DeviceID);
-                sott.Dispose();
+                ecr.Dispose();
                 return true;
             }
             catch (Exception e)
@@ -309,32 +309,32 @@ namespace Draveren.OneC
 
         private bool _safeRun(string deviceId, CompAction action)
         {
-            EcrCtrl sott = null;
+            EcrCtrl ecr = null;
             _lastError = null;
             var traceMark = "~~~" + GetType().FullName + "~~~";
             try
             {
                 var sf = new StackFrame(1);
                 traceMark = "~~~" + GetType().FullName + ":" + sf.GetMethod()?.Name + "~~~";
-                sott = _getInstance(deviceId);
-                sott.Trace(traceMark + " ENTER");
-                action(sott);
+                ecr = _getInstance(deviceId);
+                ecr.Trace(traceMark + " ENTER");
+                action(ecr);
                 return true;
             }
             catch (Exception e)
             {
                 _lastError = new ErrorInfo(e);
-                if (sott != null)
+                if (ecr != null)
                 {
-                    sott.Trace(e.ToString());
+                    ecr.Trace(e.ToString());
                 }
                 return false;
             }
             finally
             {
-                if (sott != null)
+                if (ecr != null)
                 {
-                    sott.Trace(traceMark + " EXIT");
+                    ecr.Trace(traceMark + " EXIT");
                 }
             }
         }
