@@ -243,23 +243,23 @@ namespace Draveren.OneC
                 if (Open(out deviceId))
                 {
                     const string Eol = "\n";
-                    string line1 = new String('=', 40) + Eol;
-                    string line15 = new String(' ', 40) + Eol;
+                    string border = new String('=', 40) + Eol;
+                    string blankLine = new String(' ', 40) + Eol;
 
                     if (PrintTextDocument(deviceId, XS.Ser(
                         new DocumentPackage
                         {
                             Positions = new PackagePosition[]
                         {
-                            new TextPostion { Text = line1 },
-                            new TextPostion { Text = line15},
-                            new TextPostion { Text = line15},
+                            new TextPostion { Text = border },
+                            new TextPostion { Text = blankLine},
+                            new TextPostion { Text = blankLine},
 
                             new BarcodePostion { Barcode = "http://www.vendor.example", BarcodeType = BarcodeKind.QR },
 
-                            new TextPostion { Text = line15 },
-                            new TextPostion { Text = line15},
-                            new TextPostion { Text = line1}
+                            new TextPostion { Text = blankLine },
+                            new TextPostion { Text = blankLine},
+                            new TextPostion { Text = border}
                         }
                         })))
                     {
