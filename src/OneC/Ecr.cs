@@ -568,23 +568,23 @@ namespace Draveren.OneC
 
                 try
                 {
-                    Receipt rc = ecr.Shift.BeginReceipt(new EcrOperator(par.CashierName)
+                    Receipt receipt = ecr.Shift.BeginReceipt(new EcrOperator(par.CashierName)
                     {
                         TaxId = par.CashierTaxId
                     }, paymentType, new { Taxation = receiptSubject, CustomerAddress = recipient, SenderAddress = senderFrom } );
 
                     if (!string.IsNullOrEmpty(par.AdditionalAttribute))
                     {
-                        rc.AddRequisite(par.AdditionalAttribute);
+                        receipt.AddRequisite(par.AdditionalAttribute);
                     }
                     TransferInfo ti;
                     if (TryCreateTransfer(par.AgentSign, par.AgentData, par.SupplierData, out ti))
                     {
-                        rc.Transfer = ti;
+                        receipt.Transfer = ti;
                     }
                     if(!string.IsNullOrEmpty(par.CustomerInfo) || !string.IsNullOrEmpty(par.CustomerINN))
                     {
-                        rc.Recipient = new RecipientData
+                        receipt.Recipient = new RecipientData
                         {
                             Name = par.CustomerInfo,
                             TaxId = par.CustomerINN
@@ -592,7 +592,7 @@ namespace Draveren.OneC
                     }
                     if(par.UserAttribute != null)
                     {
-                        rc.AddInfo(par.UserAttribute.Name, par.UserAttribute.Value);
+                        receipt.AddInfo(par.UserAttribute.Name, par.UserAttribute.Value);
                     }
 
                     foreach (var item in input.Positions)
@@ -600,7 +600,7 @@ namespace Draveren.OneC
                         var check = item as ItemPostion;
                         if (check != null)
                         {
-                            var ci = rc.NewItemCosted(string.Empty
+                            var ci = receipt.NewItemCosted(string.Empty
                                                   , check.Name
                                                   , check.Quantity
                                                   , Vat1cParse(check.Vat)
@@ -635,14 +635,14 @@ namespace Draveren.OneC
                                 ci.ExciseAmount = check.ExciseAmount;
                             }
 
-                            rc.AddEntry(ci);
+                            receipt.AddEntry(ci);
                         }
                         else
                         {
                             var text = item as TextPostion;
                             if (text != null)
                             {
-                                rc.PrintText(text.Text);
+                                receipt.PrintText(text.Text);
                             }
                             else
                             {
@@ -686,10 +686,10 @@ namespace Draveren.OneC
                     {
                         if (tender.Amount > 0)
                         {
-                            rc.AddPayment(tender.Code, tender.Amount);
+                            receipt.AddPayment(tender.Code, tender.Amount);
                         }
                     }
-                    frd = rc.Complete();
+                    frd = receipt.Complete();
                 }
                 catch (Exception)
                 {
