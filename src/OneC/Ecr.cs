@@ -597,42 +597,42 @@ namespace Draveren.OneC
 
                     foreach (var item in input.Positions)
                     {
-                        var check = item as ItemPostion;
-                        if (check != null)
+                        var fiscalItem = item as ItemPostion;
+                        if (fiscalItem != null)
                         {
                             var ci = receipt.NewItemCosted(string.Empty
-                                                  , check.Name
-                                                  , check.Quantity
-                                                  , Vat1cParse(check.Vat)
-                                                  , check.Amount);
-                            ci.PaymentKind = (ItemPaymentKind)(byte)check.ItemPayment;
-                            ci.Kind = (ItemFlags)(byte)check.ItemFlag;
-                            ci.Measure = check.Measure;
-                            if (check.Code != null)
+                                                  , fiscalItem.Name
+                                                  , fiscalItem.Quantity
+                                                  , Vat1cParse(fiscalItem.Vat)
+                                                  , fiscalItem.Amount);
+                            ci.PaymentKind = (ItemPaymentKind)(byte)fiscalItem.ItemPayment;
+                            ci.Kind = (ItemFlags)(byte)fiscalItem.ItemFlag;
+                            ci.Measure = fiscalItem.Measure;
+                            if (fiscalItem.Code != null)
                             {
-                                ci.SetCode(check.Code.Type, check.Code.Id, check.Code.Serial);
+                                ci.SetCode(fiscalItem.Code.Type, fiscalItem.Code.Id, fiscalItem.Code.Serial);
                             }
                             TransferInfo ti2;
-                            if (TryCreateTransfer(check.AgentSign, check.AgentData, check.SupplierData, out ti2))
+                            if (TryCreateTransfer(fiscalItem.AgentSign, fiscalItem.AgentData, fiscalItem.SupplierData, out ti2))
                             {
                                 ci.Transfer = ti2;
                             }
-                            if (!string.IsNullOrEmpty(check.AdditionalAttribute))
+                            if (!string.IsNullOrEmpty(fiscalItem.AdditionalAttribute))
                             {
-                                ci.Requisite = check.AdditionalAttribute;
+                                ci.Requisite = fiscalItem.AdditionalAttribute;
                             }
 
-                            if (!string.IsNullOrEmpty(check.OriginalOf))
+                            if (!string.IsNullOrEmpty(fiscalItem.OriginalOf))
                             {
-                                ci.OriginalOf = check.OriginalOf;
+                                ci.OriginalOf = fiscalItem.OriginalOf;
                             }
-                            if (!string.IsNullOrEmpty(check.CustomsId))
+                            if (!string.IsNullOrEmpty(fiscalItem.CustomsId))
                             {
-                                ci.CustomsId = check.CustomsId;
+                                ci.CustomsId = fiscalItem.CustomsId;
                             }
-                            if (check.ExciseAmount != 0)
+                            if (fiscalItem.ExciseAmount != 0)
                             {
-                                ci.ExciseAmount = check.ExciseAmount;
+                                ci.ExciseAmount = fiscalItem.ExciseAmount;
                             }
 
                             receipt.AddEntry(ci);
