@@ -410,24 +410,24 @@ namespace Draveren.OneC
                 {
                     case 1:
                         {
-                            Register x = ecr.Service.BeginRegistration(cashier);
-                            FillRegDoc(x, par);
-                            x.Complete();
+                            Register reg = ecr.Service.BeginRegistration(cashier);
+                            FillRegDoc(reg, par);
+                            reg.Complete();
                         }
                         break;
                     case 2:
                         {
-                            RegBase x;
+                            RegBase reg;
                             if (par.ReasonCode != 1)
                             {
-                                x = ecr.Service.BeginRegChange(cashier);
+                                reg = ecr.Service.BeginRegChange(cashier);
                             }
                             else
                             {
-                                x = ecr.Service.BeginChangeFs(cashier);
+                                reg = ecr.Service.BeginChangeFs(cashier);
                             }
-                            FillRegBase(x, par);
-                            x.Complete();
+                            FillRegBase(reg, par);
+                            reg.Complete();
                         }
                         break;
                     case 3:
@@ -963,15 +963,15 @@ namespace Draveren.OneC
                 }
                 decimal damount = Convert.ToDecimal(Math.Abs(Amount));
 
-                var x = ecr.Shift.BeginNonFiscal(docType);
+                var doc = ecr.Shift.BeginNonFiscal(docType);
                 try
                 {
-                    x.AddTender(new Tender
+                    doc.AddTender(new Tender
                     {
                         Code = Native.CmdExecutor.TenderCode.Cash,
                         Amount = damount
                     });
-                    x.Complete(Native.CmdExecutor.DocEndMode.Default);
+                    doc.Complete(Native.CmdExecutor.DocEndMode.Default);
                 }
                 catch (Exception)
                 {
@@ -1055,10 +1055,10 @@ namespace Draveren.OneC
             bool rc = _safeRun(DeviceId, ecr =>
             {
                 DocIn input = XS.Deser<DocIn>(InputParameters);
-                var c = ecr.Service.BeginReportFs(input.CashierName);
+                var report = ecr.Service.BeginReportFs(input.CashierName);
 
                 ost = ecr.Info.OfdStatus;
-                c.Complete();
+                report.Complete();
             });
             if (rc)
             {
