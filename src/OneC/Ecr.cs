@@ -756,7 +756,7 @@ namespace Draveren.OneC
 
             var agentType = (AgentType)(byte)(1 << agentSign);
 
-            var x = new TransferInfo
+            var info = new TransferInfo
             {
                 Kind = agentType,
                 Supplier = new TransferInfo.SupplierInfo
@@ -770,7 +770,7 @@ namespace Draveren.OneC
             {
                 case AgentType.Payment:
                 case AgentType.PaymentSub:
-                    x.Agent = new TransferInfo.AgentInfo
+                    info.Agent = new TransferInfo.AgentInfo
                     {
                         Phones = agent?.PayingAgentPhone,
                         Operation = agent?.PayingAgentOperation,
@@ -778,14 +778,14 @@ namespace Draveren.OneC
                     };
                     break;
                 default:
-                    x.Agent = null;
+                    info.Agent = null;
                     break;
             }
             switch (agentType)
             {
                 case AgentType.Bank:
                 case AgentType.BankSub:
-                    x.BankAgent = new TransferInfo.BankAgentInfo
+                    info.BankAgent = new TransferInfo.BankAgentInfo
                     {
                         Phones = agent?.PayingAgentPhone,
                         Operation = agent?.PayingAgentOperation,
@@ -799,10 +799,10 @@ namespace Draveren.OneC
                     };
                     break;
                 default:
-                    x.BankAgent = null;
+                    info.BankAgent = null;
                     break;
             }
-            transfer = x;
+            transfer = info;
             return true;
         }
 
