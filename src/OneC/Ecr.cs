@@ -553,7 +553,7 @@ namespace Draveren.OneC
                 FixInput(input);
                 var paymentType = (ReceiptKind)(byte)input.Parameters.PaymentType;
 
-                var receiptSubject = (TaxationType)(byte)(1 << input.Parameters.TaxVariant);
+                var taxation = (TaxationType)(byte)(1 << input.Parameters.TaxVariant);
                 var recipient = string.IsNullOrEmpty(input.Parameters.CustomerEmail)
                                     ? string.IsNullOrEmpty(input.Parameters.CustomerPhone)
                                            ? null
@@ -571,7 +571,7 @@ namespace Draveren.OneC
                     Receipt receipt = ecr.Shift.BeginReceipt(new EcrOperator(par.CashierName)
                     {
                         TaxId = par.CashierTaxId
-                    }, paymentType, new { Taxation = receiptSubject, CustomerAddress = recipient, SenderAddress = senderFrom } );
+                    }, paymentType, new { Taxation = taxation, CustomerAddress = recipient, SenderAddress = senderFrom } );
 
                     if (!string.IsNullOrEmpty(par.AdditionalAttribute))
                     {
