@@ -1160,9 +1160,9 @@ namespace Draveren.OneC
 
         private static void PrintCodeImage(EcrCtrl ecr, BarcodePostion bp)
         {
-            CodeSymbology textOutMethod = (CodeSymbology)Enum.Parse(typeof(CodeSymbology), bp.BarcodeType.ToString());
+            CodeSymbology symbology = (CodeSymbology)Enum.Parse(typeof(CodeSymbology), bp.BarcodeType.ToString());
 
-            var imager = ecr.Service.CodeImager.Create(textOutMethod);
+            var imager = ecr.Service.CodeImager.Create(symbology);
 
             imager.Print(bp.Barcode);
         }
