@@ -374,9 +374,9 @@ namespace Draveren.OneC
 		{
 			pParams = this._loggedRun(() =>
 			{
-				int num = _exposeMethods[methodNum].Info.GetParameters().Length;
-				_tracer.WriteLine($"\t->methodNum:{methodNum}<-pParams:{num}");
-				return num;
+				int count = _exposeMethods[methodNum].Info.GetParameters().Length;
+				_tracer.WriteLine($"\t->methodNum:{methodNum}<-pParams:{count}");
+				return count;
 			});
 		}
 
