@@ -1,6 +1,5 @@
 using System;
 using Draveren.Model;
-using Fs.Native;
 
 namespace Draveren.Ecr
 {

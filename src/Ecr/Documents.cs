@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fs.Native;
-using System;
 using Draveren.Model;
 using Draveren.Native;
 

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Draveren.Native;
-using Draveren.Model;
 using Fs.Native;
 
 namespace Draveren.Ecr

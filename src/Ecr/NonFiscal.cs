@@ -1,7 +1,6 @@
 using System;
 using Draveren.Model;
 using Draveren.Native;
-using Fs.Native;
 
 namespace Draveren.Ecr
 {

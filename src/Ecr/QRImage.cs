@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using Draveren.Native;
-using System.IO.Ports;
-using Draveren.Model;
 
 namespace Draveren.Ecr
 {

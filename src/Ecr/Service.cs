@@ -1,4 +1,3 @@
-using System;
 using Draveren.Native;
 using Fs.Native;
 
