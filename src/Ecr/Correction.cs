@@ -34,7 +34,7 @@ namespace Draveren.Ecr
                     VAT10Included = 0, 
                     VAT18Included = 0
                 },
-                _beginFdMode = print ? (CmdExecutor.DocBeginMode)0 : CmdExecutor.DocBeginMode.NoPrint,
+                _beginFdMode = print ? CmdExecutor.DocBeginMode.Print : CmdExecutor.DocBeginMode.NoPrint,
             };
         }
 

@@ -126,7 +126,7 @@ namespace Draveren.Ecr
                             if ((fsStatus.Alerts & AlertType.AcknowledgeTimeout) != 0)
                                 result |= GeneralStatus.OfdRequired;
 
-                            if (((byte)fsStatus.Phase) == 0  
+                            if (fsStatus.Phase == LifecyclePhaseType.Manufactor  
                                 || fsStatus.Phase == LifecyclePhaseType.PostRegistred 
                                 || fsStatus.Phase == LifecyclePhaseType.Readonly 
                                 || (ecrStatus & Native.CmdExecutor.Status.FsBlocked) != 0 

@@ -659,7 +659,7 @@ namespace Draveren.Ecr
             {
                 ArchiveDoc adoc;
                 FsAnswer fsa = ((IArchive)this.Ecr.Draveren.FsDirect).GetDocument(totalFdNumbers, out adoc);
-                if (fsa == 0)
+                if (fsa == FsAnswer.Success)
                 {
                     if (adoc.Data == null)
                     {

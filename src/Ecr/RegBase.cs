@@ -237,7 +237,7 @@ namespace Draveren.Ecr
 		{
 			get
 			{
-				return GetRegChangeReasonsEx() | (_regType == RegistrationType.ChangeFs ? RegChangeReasonEx.Fs : 0);
+				return GetRegChangeReasonsEx() | (_regType == RegistrationType.ChangeFs ? RegChangeReasonEx.Fs : RegChangeReasonEx.NotApplicable);
 			}
 		}
 
@@ -245,7 +245,7 @@ namespace Draveren.Ecr
 		{
 			if (_ffdVersion < 3)
 				throw EcrException.UnsupportedFfd(_ffdVersion);
-			if (_regType == 0)
+			if (_regType == RegistrationType.Create)
 				throw new InvalidOperationException(String.Format("Не действительный тип документа {0} для операции", _regType));
             CustomReasonEx = reasons;
             return Complete();
