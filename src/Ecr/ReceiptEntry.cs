@@ -20,46 +20,46 @@ namespace Draveren.Ecr
         {
             if (this._brifFfd)
             {
-                decimal num;
-                decimal value2;
+                decimal cost;
+                decimal price;
                 if (quantity > 0)
                 {
-                    num = finalPrice.HasValue ? Math.Round(finalPrice.GetValueOrDefault() * Math.Abs(quantity), 2, MidpointRounding.ToEven) : finalCost.Value;
-                    value2 = finalPrice ?? 0m;
+                    cost = finalPrice.HasValue ? Math.Round(finalPrice.GetValueOrDefault() * Math.Abs(quantity), 2, MidpointRounding.ToEven) : finalCost.Value;
+                    price = finalPrice ?? 0m;
                 }
                 else
                 {
-                    value2 = finalPrice.Value;
-                    num = finalCost.Value;
+                    price = finalPrice.Value;
+                    cost = finalCost.Value;
                 }
                 this._model = new ReceiptItemEntry
                 {
                     Barcode = id,
                     Name = this.TruncateName(name ?? "<без наименования>"),
-                    Price = value2,
+                    Price = price,
                     Quantity = Math.Abs(quantity),
-                    Cost = num,
+                    Cost = cost,
                     Disposition = (Math.Sign(quantity) > 0 ? EntryDisposition.Added : EntryDisposition.Storno)
                 };
                 switch (vatCode)
                 {
                     case CmdExecutor.VatCodeType.NoVat:
-                        this._model.Vats.VATNo = num;
+                        this._model.Vats.VATNo = cost;
                         break;
                     case CmdExecutor.VatCodeType.Vat0:
-                        this._model.Vats.VAT0 = num;
+                        this._model.Vats.VAT0 = cost;
                         break;
                     case CmdExecutor.VatCodeType.Vat10:
-                        this._model.Vats.VAT10 = Math.Round(num * 10 / 100, 2);
+                        this._model.Vats.VAT10 = Math.Round(cost * 10 / 100, 2);
                         break;
                     case CmdExecutor.VatCodeType.Vat18:
-                        this._model.Vats.VAT18 = Math.Round(num * 18 / 100, 2);
+                        this._model.Vats.VAT18 = Math.Round(cost * 18 / 100, 2);
                         break;
                     case CmdExecutor.VatCodeType.Vat10Included:
-                        this._model.Vats.VAT10Included = Math.Round(num * 10 / 110, 2);
+                        this._model.Vats.VAT10Included = Math.Round(cost * 10 / 110, 2);
                         break;
                     case CmdExecutor.VatCodeType.Vat18Included:
-                        this._model.Vats.VAT18Included = Math.Round(num * 18 / 118, 2);
+                        this._model.Vats.VAT18Included = Math.Round(cost * 18 / 118, 2);
                         break;
                     default:
                         throw new InvalidEnumArgumentException("vatCode", (int)vatCode, typeof(CmdExecutor.VatCodeType));
@@ -80,11 +80,11 @@ namespace Draveren.Ecr
                     VatCodeCmdExecutor = vatCode,
                     Transfer = null
                 };
-                string text;
-                string text2;
-                if (MerchCode.TryDetectSymbology(this._model2.Barcode, out text, out text2))
+                string bsi;
+                string data;
+                if (MerchCode.TryDetectSymbology(this._model2.Barcode, out bsi, out data))
                 {
-                    if (EcrCtrlConfig.Utils.BsiEnabled(text) && MerchCode.TryParse(text, text2, out this.MerchCode))
+                    if (EcrCtrlConfig.Utils.BsiEnabled(bsi) && MerchCode.TryParse(bsi, data, out this.MerchCode))
                     {
                         this._model2.Barcode = null;
                         this.SetCode((ushort)this.MerchCode.MarkingType, this.MerchCode.GTIN, this.MerchCode.Serial);
@@ -112,10 +112,10 @@ namespace Draveren.Ecr
         private string TruncateName(string source)
         {
             string text = source ?? string.Empty;
-            int num = ((this._ecr.Draveren.FV.FwType == 11 && this._ecr.Draveren.FV.FwBuild < 188) ? 64 : 128);
-            if (text.Length > num)
+            int maxLength = ((this._ecr.Draveren.FV.FwType == 11 && this._ecr.Draveren.FV.FwBuild < 188) ? 64 : 128);
+            if (text.Length > maxLength)
             {
-                text = text.Substring(0, num);
+                text = text.Substring(0, maxLength);
             }
             return text;
         }
