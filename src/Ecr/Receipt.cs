@@ -324,7 +324,6 @@ namespace Draveren.Ecr
                 DiscountSurcharge ds = CreateAdjustment(name, value, baseAmount);
                 _model.Adjustments.Add(ds);
                 Commands.CmdDocAddAdjustment(TLVSerializer.Serialize(ds), ds);
-                decimal am = ds.Amount;
                 return ds;
             });
         }
@@ -658,7 +657,7 @@ namespace Draveren.Ecr
             internal QRCodeInfo(EcrCtrl factory, uint totalFdNumbers, ushort shiftFdNumber) : base(factory) 
             {
                 ArchiveDoc adoc;
-                FsAnswer fsa = ((IArchive)this.Ecr.Draveren.FsDirect).GetDocument(totalFdNumbers, out adoc);
+                FsAnswer fsa = this.Ecr.Draveren.FsDirect.GetDocument(totalFdNumbers, out adoc);
                 if (fsa == FsAnswer.Success)
                 {
                     if (adoc.Data == null)
