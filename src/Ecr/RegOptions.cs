@@ -170,25 +170,25 @@ namespace Draveren.Ecr
 		public override bool Equals(object obj)
 		{
 
-			var otk = obj as RegOptions;
-			if (otk == null) return false;
+			var other = obj as RegOptions;
+			if (other == null) return false;
 			
-			if (otk.Standalone != this.Standalone) return false;
-			if (otk.Form != this.Form) return false;
-			if (otk.Encrypted != this.Encrypted) return false;
-			if (otk.Internet != this.Internet) return false;
-			if (otk.Excise != this.Excise) return false;
-			if (otk.Service != this.Service) return false;
-			if (otk.Gambling != this.Gambling) return false;
-			if (otk.Lotery != this.Lotery) return false;
-			if (otk.Agent != this.Agent) return false;
+			if (other.Standalone != this.Standalone) return false;
+			if (other.Form != this.Form) return false;
+			if (other.Encrypted != this.Encrypted) return false;
+			if (other.Internet != this.Internet) return false;
+			if (other.Excise != this.Excise) return false;
+			if (other.Service != this.Service) return false;
+			if (other.Gambling != this.Gambling) return false;
+			if (other.Lotery != this.Lotery) return false;
+			if (other.Agent != this.Agent) return false;
 
-			if (otk.SCO == null && this.SCO != null) return false;
-			if (otk.SCO != null && this.SCO == null) return false;
-			if (otk.SCO != null && this.SCO != null)
+			if (other.SCO == null && this.SCO != null) return false;
+			if (other.SCO != null && this.SCO == null) return false;
+			if (other.SCO != null && this.SCO != null)
 			{
-				if (otk.SCO.ScoId != this.SCO.ScoId) return false;
-				if (otk.SCO.RemotePrinter != this.SCO.RemotePrinter) return false;
+				if (other.SCO.ScoId != this.SCO.ScoId) return false;
+				if (other.SCO.RemotePrinter != this.SCO.RemotePrinter) return false;
 			}
 
 			return true;
