@@ -2,7 +2,6 @@ using Draveren.Remoting;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Linq;
 using System.Management.Automation;
 
 namespace Draveren.Automation

@@ -1,4 +1,3 @@
-using Draveren.Ecr;
 using Draveren.Native;
 using System.ComponentModel;
 using M = Draveren.Model;

@@ -1,6 +1,5 @@
 using Draveren.Ecr;
 using Draveren.Model;
-using R=Fs.Native;
 
 namespace Draveren.OA
 {

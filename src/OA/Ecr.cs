@@ -1,10 +1,8 @@
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Draveren.Native;
 using System;
 using System.Runtime.InteropServices;
-using static Draveren.Native.CmdExecutor;
 
 namespace Draveren.OA
 {

@@ -1,5 +1,4 @@
 using Draveren.Ecr;
-using Draveren.Model;
 using Draveren.Native;
 using System;
 

@@ -1,5 +1,4 @@
 using System;
-using Draveren.Ecr;
 using Fs.Native; using Draveren.Native;
 using Draveren.Model;
 
