@@ -76,7 +76,7 @@ namespace Draveren.OA
         /// </summary>
         public GeneralStatus Status
         {
-            get { return _ecr.Context.LoggedRun(() => (Draveren.Ecr.GeneralStatus)_ecr.Info.Status); }
+            get { return _ecr.Context.LoggedRun(() => _ecr.Info.Status); }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Draveren.OA
         {
             _rcpt.LoggedRun(()=> {
                 (Entry as DocItemEx)?.ApplyTransferInfo();
-                _rcpt.AddEntry(((Entry as DocItem)._entry)); 
+                _rcpt.AddEntry((Entry as DocItem)._entry); 
             });
         }
 
