@@ -9,7 +9,7 @@ namespace Draveren.Automation
 {
     public static class Fw16Getter
     {
-        private static bool _channelRegistred = false;
+        private static bool _channelRegistered = false;
 
         #region Action Remote
         public static IEnumerable<REcr> Connect(string address, int waitOnMCRSeconds)
@@ -17,7 +17,7 @@ namespace Draveren.Automation
             EcrCtrl.TryLocalConfig();
             var conf = Draveren.Properties.Settings.Default.RemoteConfig;
 
-            var adrsList = new List<string>();
+            var addresses = new List<string>();
 
             if (address == "*")
             {
@@ -26,23 +26,23 @@ namespace Draveren.Automation
 
                 foreach (var ip in detector.WaitResponds(waitOnMCRSeconds * 1000))
                 {
-                    adrsList.Add(ip.ToString());
+                    addresses.Add(ip.ToString());
                 }
             }
             else
             {
-                adrsList.Add(address ?? "");
+                addresses.Add(address ?? "");
             }
 
-            return Connect(adrsList, conf.TcpPort);
+            return Connect(addresses, conf.TcpPort);
         }
 
         private static IEnumerable<REcr> Connect(IEnumerable<string> addresses, int port)
         {
-            if (!_channelRegistred)
+            if (!_channelRegistered)
                 {
                 ChannelServices.RegisterChannel(new TcpChannel(), false);
-                _channelRegistred = true;
+                _channelRegistered = true;
             }
             var result = new List<REcr>();
             foreach (var address in addresses)
@@ -55,17 +55,17 @@ namespace Draveren.Automation
 
         private static IEnumerable<REcr> SingleHostConnect(string address, int port)
         {
-            var s = (Service)Activator.GetObject(
+            var service = (Service)Activator.GetObject(
                     typeof(Service),
                     String.Format("tcp://{0}:{1}/Fw16RemoteService", address, port));
-            if (s == null)
+            if (service == null)
             {
                 return new REcr[0];
             }
 
             try
             {
-                s.GetInstanceKeys();
+                service.GetInstanceKeys();
             }
             catch (System.Net.Sockets.SocketException e)
             {
@@ -85,7 +85,7 @@ namespace Draveren.Automation
 
             try
             {
-                return new List<REcr>(s.GetInstances());
+                return new List<REcr>(service.GetInstances());
             }
             catch (InvalidCastException cEx)
             {
@@ -149,8 +149,8 @@ namespace Draveren.Automation
             var rEcr = _instances[connectionId];
             _instances.Remove(connectionId);
 
-            var obj = rEcr?._wecr?.Target;
-            if (obj is IDisposable disp)
+            var ecr = rEcr?._wecr?.Target;
+            if (ecr is IDisposable disp)
             {
                 disp.Dispose();
             }

@@ -153,19 +153,19 @@ namespace Draveren.Automation
         public FileInfo FileInfo;
 
         private List<FileInfo> _fileInfos;
-        private List<string> _knownExtentions;
+        private List<string> _knownExtensions;
 
         protected override void BeginProcessing()
         {
             _fileInfos = new List<FileInfo>();
-            _knownExtentions = new List<string>( new[] {
+            _knownExtensions = new List<string>( new[] {
                 ".bmp", ".png", ".pim"
             } );
         }
 
         protected override void ProcessRecord()
         {
-            if (_knownExtentions.FindIndex(ext => string.Equals(ext, FileInfo.Extension, StringComparison.OrdinalIgnoreCase)) < 0)
+            if (_knownExtensions.FindIndex(ext => string.Equals(ext, FileInfo.Extension, StringComparison.OrdinalIgnoreCase)) < 0)
             {
                 WriteWarning($"Не поддерживаемое расширение имени фала [{FileInfo}]");
                 return;
@@ -341,11 +341,11 @@ namespace Draveren.Automation
         {
             get
             {
-                return SerailsInfoText(_fw.Serials);
+                return SerialsInfoText(_fw.Serials);
             }
         }
 
-        private string SerailsInfoText(List<string> serials)
+        private string SerialsInfoText(List<string> serials)
         {
             if (serials == null || serials.Count == 0)
             {

@@ -27,8 +27,8 @@ namespace Draveren.OA
         {
             LoggedRun(() =>
             {
-                var arr = FilePaths.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                Ecr.Service.LoadPictures(arr);
+                var paths = FilePaths.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                Ecr.Service.LoadPictures(paths);
             });
         }
 
