@@ -69,7 +69,7 @@ namespace Draveren.Automation
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                if (e.ErrorCode == 10061)
+                if (e.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionRefused)
                 {
                     return new REcr[0];
                 }
