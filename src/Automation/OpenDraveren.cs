@@ -259,7 +259,7 @@ namespace Draveren.Automation
         {
             try
             {
-                REcr.SetClicheText(Text, Footer ? false : true, Print);
+                REcr.SetClicheText(Text, !Footer, Print);
 
                 WriteObject($"{REcr} установлено");
             }
