@@ -1,4 +1,3 @@
-using Fs.Native;
 using System.ComponentModel;
 
 namespace Draveren.Model
