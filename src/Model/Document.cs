@@ -537,7 +537,7 @@ namespace Draveren.Model
         public List<DiscountSurcharge> Adjustments = new List<DiscountSurcharge>();
 
         public ReceiptDocument() { _docTag = TLVTag.DocReceipt; }
-        internal ReceiptDocument(bool notForm) { _docTag = (TLVTag)(notForm ? 3 : 4); }
+        internal ReceiptDocument(bool notForm) { _docTag = notForm ? TLVTag.DocReceipt : TLVTag.DocForm; }
         public override TLVTag DocTag { get { return _docTag; }}
 
         internal bool IsCustmerAddressAdded { get; set; }
