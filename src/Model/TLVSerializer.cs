@@ -106,9 +106,9 @@ namespace Draveren.Model {
                             skip = true;
                         }
                         if (!skip) {
-                            var tlt=tlvi.SerializeTo(stream, fInfo.DeclaringType, val);
-                            if(tlvi.IsEnumerable && target==Target.Details && tlt != null){
-                                resObj.AddRange(tlt);
+                            var itemTlvs=tlvi.SerializeTo(stream, fInfo.DeclaringType, val);
+                            if(tlvi.IsEnumerable && target==Target.Details && itemTlvs != null){
+                                resObj.AddRange(itemTlvs);
                             }		
                         }
                     } else if (fInfo.FieldType.IsClass) {

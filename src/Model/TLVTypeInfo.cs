@@ -283,9 +283,9 @@ namespace Draveren.Model {
                                 TLVSerializer.SerializeTo(buffer, it, TLVSerializer.Target.All, null, prefxs);
                                 /*Для реквизитов отмены используется отдельный тег*/
                                 if (itmTag == TLVTag.Entries) {
-                                    var receitemEnt = it as ReceiptItemEntry;
-                                    if (receitemEnt != null) {
-                                        if (receitemEnt.Disposition == EntryDisposition.Storno) {
+                                    var receiptEntry = it as ReceiptItemEntry;
+                                    if (receiptEntry != null) {
+                                        if (receiptEntry.Disposition == EntryDisposition.Storno) {
                                             itmTag = TLVTag.Storno;
                                         } else {
                                             itmTag = TLVTag.Entries;
