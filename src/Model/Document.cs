@@ -178,10 +178,10 @@ namespace Draveren.Model
 
     public class RegDocument: FiscalDocument
     {
-        @RegistrationType _registrationType;
+        RegistrationType _registrationType;
         RegChangeReason _regChangeReason;
         RegChangeReasonEx _regChangeReasonEx;
-        @RegistrationData _regData;
+        RegistrationData _regData;
 
         [TLV]
         public AgentType Agent_Kind;
@@ -225,12 +225,12 @@ namespace Draveren.Model
         {
             get { return _regChangeReasonEx; }
         }
-        public RegDocument(@RegistrationType regType, RegistrationData rd)
+        public RegDocument(RegistrationType regType, RegistrationData rd)
         {
             if (regType == RegistrationType.Change)
                 throw new ArgumentException("Для перерегистрации без замены ФН используй другой constructor класса");
             _registrationType = regType;
-            if (_registrationType == @RegistrationType.ChangeFs)
+            if (_registrationType == RegistrationType.ChangeFs)
             {
                 _regChangeReason = RegChangeReason.FS;
                 _regChangeReasonEx = RegChangeReasonEx.Fs;
@@ -255,7 +255,7 @@ namespace Draveren.Model
             this._regData = rd;
         }
 
-        public @RegistrationType RegistrationType
+        public RegistrationType RegistrationType
         {
             get { return _registrationType; }
         }
@@ -264,14 +264,14 @@ namespace Draveren.Model
 
         public override TLVTag DocTag
         {
-            get { return _registrationType == @RegistrationType.Create ? TLVTag.DocReg : TLVTag.DocRegChange; }
+            get { return _registrationType == RegistrationType.Create ? TLVTag.DocReg : TLVTag.DocRegChange; }
         }
 
         public override object DocEssential
         {
             get
             {
-                if (_registrationType != @RegistrationType.Change)
+                if (_registrationType != RegistrationType.Change)
                     if (_ecrFfdVersion < 3)
                         return _regData;
                     else
@@ -295,7 +295,7 @@ namespace Draveren.Model
                         TLVTag.RegModeStandalone, TLVTag.RegModeForm, TLVTag.RegModeService, 
                         TLVTag.RegModeCrypto, TLVTag.RegModeAutomatic, TLVTag.RegModeInternet
                     };
-                if (_registrationType == @RegistrationType.Change)
+                if (_registrationType == RegistrationType.Change)
                 {
                     var nv = new List<TLVTag>(excl);
                     if (_regChangeReason == Fs.Native.RegChangeReason.Ofd)
