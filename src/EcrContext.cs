@@ -12,9 +12,6 @@ namespace Draveren
 
         protected Native.CmdExecutor Commands { get { return _ecr.Commands; } }
 
-        internal delegate void EcrAction();
-        internal delegate T EcrFunction<T>();
-
         protected Fs.Native.IFiscalRequisite AddDocument(Draveren.Model.FiscalDocument model)
         {
             var threadFdm = this.Ecr.Fdm;
@@ -70,7 +67,7 @@ namespace Draveren
             this.Ecr.LogPos.Trace($"{type} [{mName}]: {text}", EcrCtrlConfig.LogLevel.general);
         }
 
-        internal void LoggedRun(EcrAction action)
+        internal void LoggedRun(System.Action action)
         {
             int skipCount = 1;
             try
@@ -92,7 +89,7 @@ namespace Draveren
             }
         }
 
-        internal T LoggedRun<T>(EcrFunction<T> function)
+        internal T LoggedRun<T>(System.Func<T> function)
         {
             int skipCount = 1;
             try
