@@ -14,22 +14,18 @@ namespace Draveren
 
         protected Fs.Native.IFiscalRequisite AddDocument(Draveren.Model.FiscalDocument model)
         {
-            var threadFdm = this.Ecr.Fdm;
-            if (threadFdm == null)
+            var fdm = this.Ecr.Fdm;
+            if (fdm == null)
                 throw new System.InvalidOperationException();
 
-            threadFdm.CriticalEnter();
+            fdm.CriticalEnter();
             try
             {
-                return threadFdm.AddDocument(model);
-            }
-            catch
-            {
-                throw;
+                return fdm.AddDocument(model);
             }
             finally
             {
-                threadFdm.CriticalExit();
+                fdm.CriticalExit();
             }
         }
 
