@@ -14,7 +14,6 @@ namespace Draveren
 
             if (ecr.Commands != null && _dataHolder.__ffdVersion == 0)
             {
-                var printer = ecr.Draveren.FV;
                 try
                 {
                     string ver = ecr.Commands.CmdGetParam(Native.CmdExecutor.ParameterCode.FfdVersion);
