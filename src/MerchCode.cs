@@ -100,10 +100,10 @@ namespace Draveren
             }
             result = null;
             Encoding enc = Encoding.ASCII;
-            MerchCode obj;
-            if (bsi == BsiTabacoBox && TryParseTabacoBox(data, out obj))
+            MerchCode tabaco;
+            if (bsi == BsiTabacoBox && TryParseTabacoBox(data, out tabaco))
             {
-                result = obj;
+                result = tabaco;
             }
             else if (bsi == BsiEAN13 || bsi == BsiEAN8 || bsi == BsiITF14)
             {
@@ -149,8 +149,8 @@ namespace Draveren
                 GS1Data gs;
                 if (GS1Data.TryParse(enc.GetBytes(bsi + data), out gs, enc))
                 {
-                    ulong gtin2;
-                    if (!gs.GetGTIN(out gtin2))
+                    ulong gtin;
+                    if (!gs.GetGTIN(out gtin))
                     {
                         return false;
                     }
@@ -167,7 +167,7 @@ namespace Draveren
                     result = new MerchCode
                     {
                         MarkingType = LabelKind.TabacoBox,
-                        GTIN = gtin2,
+                        GTIN = gtin,
                         Serial = serial,
                         EacClass = eacClass,
                         Price = maxRetailPrice
@@ -194,21 +194,21 @@ namespace Draveren
                 Match match;
                 if ((match = _regTabaco.Match(source)).Success)
                 {
-                    string text =
+                    string gtinText =
                         match.Groups["gtin"].Value;
-                    string text2 =
+                    string serial =
                         match.Groups["serial"].Value;
-                    ulong gtin = ulong.Parse(text);
-                    string text3 =
+                    ulong gtin = ulong.Parse(gtinText);
+                    string priceText =
                         match.Groups["prc"].Value;
-                    text2 += text3 +
+                    serial += priceText +
                              "  ";
                     tabaco = new MerchCode
                     {
                         MarkingType = LabelKind.TabacoBox,
                         GTIN = gtin,
-                        Serial = text2,
-                        Price = PriceFromBase80(Encoding.ASCII.GetBytes(text3))
+                        Serial = serial,
+                        Price = PriceFromBase80(Encoding.ASCII.GetBytes(priceText))
                     };
                 }
             }
@@ -217,14 +217,14 @@ namespace Draveren
 
         static byte[] PrepBase80Map(string base80Source)
         {
-            byte[] array = new byte[128];
+            byte[] map = new byte[128];
             Stack<byte> stack = new Stack<byte>(Encoding.ASCII.GetBytes(base80Source));
             while (stack.Count > 0)
             {
                 byte b = stack.Pop();
-                array[b] = (byte) stack.Count;
+                map[b] = (byte) stack.Count;
             }
-            return array;
+            return map;
         }
 
         static decimal PriceFromBase80(byte[] source)
@@ -234,16 +234,16 @@ namespace Draveren
                 throw new ArgumentException();
             }
             Queue<byte> queue = new Queue<byte>(source);
-            int num =
+            int value =
                 0;
             while (queue.Count > 0)
             {
-                num *= 80;
-                num +=
+                value *= 80;
+                value +=
                     base80Map[
                         queue.Dequeue()];
             }
-            return Convert.ToDecimal(num) / 100m;
+            return Convert.ToDecimal(value) / 100m;
         }
 
         /// <summary>
@@ -324,18 +324,18 @@ namespace Draveren
         /// <returns>Результат</returns>
         static bool CheckEanCrc(ulong val)
         {
-            int num = -1;
-            int num2 =
+            int weight = -1;
+            int sum =
                 0;
             while (val > 0L)
             {
-                int num3 = (int)(val % 10uL);
+                int digit = (int)(val % 10uL);
                 val /= 10uL;
-                num = ((num == 1) ? 3 : 1);
-                num2 +=
-                    num3 * num;
+                weight = ((weight == 1) ? 3 : 1);
+                sum +=
+                    digit * weight;
             }
-            return num2 % 10 == 0;
+            return sum % 10 == 0;
         }
 
         internal static bool TryDetectSymbology(string source, out string bsi, out string data)
@@ -354,48 +354,48 @@ namespace Draveren
             {
                 return false;
             }
-            List<char> list =
+            List<char> chars =
                 new List<char>(source.ToCharArray());
-            bool allDigits = list.TrueForAll(char.IsDigit);
-            bool flag =
-                list.TrueForAll(ch => ch <= 128);
+            bool allDigits = chars.TrueForAll(char.IsDigit);
+            bool allAscii =
+                chars.TrueForAll(ch => ch <= 128);
             if (!allDigits || (source.Length != 7 &&
                                source.Length != 8))
             {
                 if (!allDigits || (source.Length != 12 &&
                                    source.Length != 13))
                 {
-                    if (flag &&
-                        list.Contains(Convert.ToChar(29)))
+                    if (allAscii &&
+                        chars.Contains(Convert.ToChar(29)))
                     {
                         bsi = BsiGS1DataMatrix;
                         data = source;
                     }
                     else
                     {
-                        if (flag && source.Length == 29 &&
-                            list.GetRange(0, 14).TrueForAll(char.IsDigit))
+                        if (allAscii && source.Length == 29 &&
+                            chars.GetRange(0, 14).TrueForAll(char.IsDigit))
                         {
                             bsi = BsiTabacoBox;
                             data = source;
                         }
                         else
                         {
-                            if (flag && source.Length == 68)
+                            if (allAscii && source.Length == 68)
                             {
                                 bsi = BsiEgais20;
                                 data = source;
                             }
                             else
                             {
-                                if (flag && source.Length == 150)
+                                if (allAscii && source.Length == 150)
                                 {
                                     bsi = BsiEgais30;
                                     data = source;
                                 }
                                 else
                                 {
-                                    if (flag && source.Length == 21)
+                                    if (allAscii && source.Length == 21)
                                     {
                                         bsi = BsiRFIDFurs;
                                         data = source;
