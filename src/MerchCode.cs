@@ -366,7 +366,7 @@ namespace Draveren
                                    source.Length != 13))
                 {
                     if (allAscii &&
-                        chars.Contains(Convert.ToChar(29)))
+                        chars.Contains(GS1Data.GS))
                     {
                         bsi = BsiGS1DataMatrix;
                         data = source;
@@ -435,7 +435,7 @@ namespace Draveren
             {
                 if (source.StartsWith(item))
                 {
-                    bsi = ((item == "\u001d") ? BsiGS1DataMatrix : item);
+                    bsi = ((item == BsiCustomGS1DataMatrix) ? BsiGS1DataMatrix : item);
                     data = source.Substring(item.Length);
                     return true;
                 }
