@@ -153,21 +153,21 @@ namespace Draveren
 
         private IEnumerable<string> InternalParse(string source)
         {
-            string item = null;
-            foreach (string item2 in _knownGS1Bsi)
+            string bsi = null;
+            foreach (string knownBsi in _knownGS1Bsi)
             {
-                if (source.StartsWith(item2))
+                if (source.StartsWith(knownBsi))
                 {
-                    item = item2;
+                    bsi = knownBsi;
                     break;
                 }
             }
-            if (item == null)
+            if (bsi == null)
             {
                 throw new Exception("No expected symbology prefixd");
             }
             Queue<char> queue =
-                new Queue<char>(source.Substring(item.Length));
+                new Queue<char>(source.Substring(bsi.Length));
             while (queue.Count > 2)
             {
                 List<char> first = new List<char>(NextTwoDigits(queue));
@@ -175,9 +175,9 @@ namespace Draveren
                 IEnumerable<char> second = IsFixedLength(int.Parse(new string(first.ToArray())), out fixedLength)
                     ? Utils.Dequeue(queue, fixedLength - 2)
                     : Utils.DequeueUntil(queue, GS);
-                List<char> list = new List<char>(first);
-                list.AddRange(second);
-                yield return new string(list.ToArray());
+                List<char> element = new List<char>(first);
+                element.AddRange(second);
+                yield return new string(element.ToArray());
             }
         }
 
