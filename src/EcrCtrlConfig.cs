@@ -349,7 +349,7 @@ namespace Draveren
             internal Helper(EcrCtrlConfig cfgInstance)
             {
                 _cfg = cfgInstance;
-                foreach (var Tuple in new[]{
+                foreach (var pair in new[]{
                         new {key = "]C1", value = "BsiGS1Ucc128"},     // сканер АТОЛ 5200
                         new {key = "]Q3", value = "BsiGS1Qr"},         // сканер АТОЛ 7205
                         new {key = "]e0", value = "BsiGS1Databar"},    // сканер АТОЛ ?
@@ -366,7 +366,7 @@ namespace Draveren
 
                          })
                 {
-                    _bsiMap.Add(Tuple.key, Tuple.value);
+                    _bsiMap.Add(pair.key, pair.value);
                 }
             }
 
