@@ -1,4 +1,3 @@
-using Fs.Native;
 
 namespace Draveren
 {

@@ -1,7 +1,6 @@
 using Fs.Native;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

@@ -1,7 +1,5 @@
-using Draveren.Ecr;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

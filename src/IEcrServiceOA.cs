@@ -1,8 +1,5 @@
-using Fs.Native;
-using Draveren.Ecr;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

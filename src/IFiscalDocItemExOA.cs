@@ -1,7 +1,6 @@
 using Draveren.Model;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

@@ -1,7 +1,5 @@
-using Fs.Native;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

@@ -1,7 +1,6 @@
 using Draveren.Native;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

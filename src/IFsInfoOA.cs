@@ -1,7 +1,6 @@
 using System;
 using Fs.Native;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

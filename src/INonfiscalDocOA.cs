@@ -1,9 +1,6 @@
 using System;
-using Draveren.Ecr;
-using Fs;
 using Fs.Native;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

@@ -1,6 +1,4 @@
-using Draveren.Ecr;
 using System;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

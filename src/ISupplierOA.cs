@@ -1,10 +1,5 @@
-using Fs;
-using Fs.Native;
-using Draveren.Ecr;
-using Draveren.Model;
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

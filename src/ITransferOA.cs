@@ -1,6 +1,4 @@
-using Draveren.Model;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Draveren
 {

@@ -1,4 +1,3 @@
-using Draveren.Ecr;
 
 namespace Draveren.Model
 {

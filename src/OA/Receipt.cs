@@ -1,5 +1,4 @@
 using Fs.Native;
-using Draveren.Model;
 using Draveren.Native;
 
 namespace Draveren.OA

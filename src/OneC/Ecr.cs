@@ -8,7 +8,6 @@ using System.Xml;
 using Fs.Native;
 using Draveren.Ecr;
 using Draveren.Model;
-using Native = Draveren.Native;
 
 namespace Draveren.OneC
 {
