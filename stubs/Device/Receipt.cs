@@ -50,7 +50,7 @@ namespace Stand
                 BeginReceipt(r);
                 return;
             }
-            Receipt rc = _receipt ?? throw new DeviceException(Rc.WrongState);
+            Receipt receipt = _receipt ?? throw new DeviceException(Rc.WrongState);
             switch (cmd)
             {
                 case EcrCommand.DocAddItem:
@@ -59,15 +59,15 @@ namespace Stand
                         Item item = ReadItem(r);
                         if (cmd == EcrCommand.DocDelItem)
                         {
-                            Item added = rc.Items.FirstOrDefault(i => !i.Storned && i.Name == item.Name && i.Price == item.Price && i.Quantity == item.Quantity && i.Vat == item.Vat);
+                            Item added = receipt.Items.FirstOrDefault(i => !i.Storned && i.Name == item.Name && i.Price == item.Price && i.Quantity == item.Quantity && i.Vat == item.Vat);
                             Check(added, i => i != null).Storned = true;
                             item = added;
                         }
                         else
                         {
-                            rc.Items.Add(item);
+                            receipt.Items.Add(item);
                         }
-                        if (rc.Print)
+                        if (receipt.Print)
                         {
                             Print((cmd == EcrCommand.DocDelItem ? "СТОРНО " : "") + item.Name);
                             Print(Line(string.Format(Inv, "  {0:0.###} x {1:0.00}", item.Quantity, item.Price), Amount(item.Cost)));
@@ -84,12 +84,12 @@ namespace Stand
                         string name = ReadStr(r);
                         if (cmd == EcrCommand.DocAddAdjustment)
                             ReadBytes(r);
-                        Check(rc, c => c.Items.Any(i => !i.Storned) && c.Total + amount >= 0);
-                        rc.Adjustments += amount;
-                        if (rc.Print)
+                        Check(receipt, c => c.Items.Any(i => !i.Storned) && c.Total + amount >= 0);
+                        receipt.Adjustments += amount;
+                        if (receipt.Print)
                             Print(Line((amount < 0 ? "СКИДКА " : "НАДБАВКА ") + name, Amount(Math.Abs(amount))));
                         if (cmd == EcrCommand.DocSetAdjustment)
-                            WriteAmt(w, rc.Total);
+                            WriteAmt(w, receipt.Total);
                     }
                     break;
                 case EcrCommand.DocAddTender:
@@ -97,21 +97,21 @@ namespace Stand
                     {
                         byte code = TenderIndex(r);
                         decimal amount = Check(ReadAmt(r), a => a > 0);
-                        if (!rc.Items.Any(i => !i.Storned))
+                        if (!receipt.Items.Any(i => !i.Storned))
                             throw new DeviceException(Rc.WrongState);
                         if (cmd == EcrCommand.DocAddTender)
-                            rc.Payments[code] += Check(amount, a => _tenderTypes[code] == 0 || a <= rc.Remainder);
+                            receipt.Payments[code] += Check(amount, a => _tenderTypes[code] == 0 || a <= receipt.Remainder);
                         else
-                            rc.Payments[code] = Check(rc.Payments[code] - amount, a => a >= 0);
-                        WriteAmt(w, rc.Remainder);
+                            receipt.Payments[code] = Check(receipt.Payments[code] - amount, a => a >= 0);
+                        WriteAmt(w, receipt.Remainder);
                     }
                     break;
                 case EcrCommand.SetFootLine:
-                    rc.FootLine = ReadStr(r);
+                    receipt.FootLine = ReadStr(r);
                     break;
                 case EcrCommand.DocEnd:
                     r.ReadByte();
-                    EndReceipt(rc, w);
+                    EndReceipt(receipt, w);
                     break;
             }
         }
@@ -121,7 +121,7 @@ namespace Stand
             NoDocument();
             bool print = (r.ReadByte() & 128) == 0;
             byte tag = Check(r.ReadByte(), t => t == 3 || t == 4);
-            var rc = new Receipt
+            var receipt = new Receipt
             {
                 Print = print,
                 Kind = Check(r.ReadByte(), k => k >= 1 && k <= 4),
@@ -132,11 +132,11 @@ namespace Stand
             string customer = ReadStr(r);
             string sender = ReadStr(r);
             FnCommand(FsCmd.BeginReceipt, FnDateTime(Clock));
-            _receipt = rc;
+            _receipt = receipt;
             if (!print)
                 return;
             Print(Center(tag == 3 ? "КАССОВЫЙ ЧЕК" : "БЛАНК СТРОГОЙ ОТЧЕТНОСТИ"));
-            Print(Center(KindNames[rc.Kind]));
+            Print(Center(KindNames[receipt.Kind]));
             Print(Line("КАССИР", cashier));
             if (cashierTaxId.Length > 0)
                 Print(Line("ИНН КАССИРА", cashierTaxId));
@@ -193,20 +193,20 @@ namespace Stand
             }
         }
 
-        void EndReceipt(Receipt rc, BinaryWriter w)
+        void EndReceipt(Receipt receipt, BinaryWriter w)
         {
-            decimal total = rc.Total;
-            if (!rc.Items.Any(i => !i.Storned) || rc.Remainder > 0)
+            decimal total = receipt.Total;
+            if (!receipt.Items.Any(i => !i.Storned) || receipt.Remainder > 0)
                 throw new DeviceException(Rc.WrongState);
-            decimal change = rc.Paid - total;
-            decimal cash = rc.Payments.Where((p, i) => _tenderTypes[i] == 0).Sum() - change;
-            bool income = rc.Kind == 1 || rc.Kind == 4;
+            decimal change = receipt.Paid - total;
+            decimal cash = receipt.Payments.Where((p, i) => _tenderTypes[i] == 0).Sum() - change;
+            bool income = receipt.Kind == 1 || receipt.Kind == 4;
             if (!income && Registers[CashRegister] < cash)
                 throw new DeviceException(Rc.NoCash);
 
             var data = new MemoryStream();
             data.Write(FnDateTime(Clock), 0, 5);
-            data.WriteByte(rc.Kind);
+            data.WriteByte(receipt.Kind);
             data.Write(BitConverter.GetBytes((ulong)(total * 100)), 0, 5);
             var fd = new BinaryReader(new MemoryStream(FnCommand(FsCmd.EndReceipt, data.ToArray())));
             uint number = fd.ReadUInt32();
@@ -216,33 +216,33 @@ namespace Stand
             _receipt = null;
 
             Registers[CashRegister] += income ? cash : -cash;
-            int block = ReceiptRegisters + (rc.Kind - 1) * ReceiptRegistersPerKind;
+            int block = ReceiptRegisters + (receipt.Kind - 1) * ReceiptRegistersPerKind;
             Registers[block] += total;
-            for (int i = 0; i < rc.Payments.Length; i++)
-                Registers[block + 1 + _tenderTypes[i]] += rc.Payments[i];
+            for (int i = 0; i < receipt.Payments.Length; i++)
+                Registers[block + 1 + _tenderTypes[i]] += receipt.Payments[i];
             Registers[block + 1] -= change;
-            foreach (Item item in rc.Items.Where(i => !i.Storned))
+            foreach (Item item in receipt.Items.Where(i => !i.Storned))
                 Registers[block + 5 + item.Vat] += item.Vat == 3 || item.Vat == 4 ? item.Cost : item.Tax;
-            Counters[ReceiptCounters + rc.Kind - 1]++;
+            Counters[ReceiptCounters + receipt.Kind - 1]++;
 
             w.Write(number);
             w.Write(sign);
             w.Write(inShift);
-            if (!rc.Print)
+            if (!receipt.Print)
                 return;
             Print(Line("ИТОГ", Amount(total)));
-            for (int i = 0; i < rc.Payments.Length; i++)
-                if (rc.Payments[i] > 0)
-                    Print(Line(_tenderNames[i], Amount(rc.Payments[i])));
+            for (int i = 0; i < receipt.Payments.Length; i++)
+                if (receipt.Payments[i] > 0)
+                    Print(Line(_tenderNames[i], Amount(receipt.Payments[i])));
             if (change > 0)
                 Print(Line("СДАЧА", Amount(change)));
-            foreach (var vat in rc.Items.Where(i => !i.Storned).GroupBy(i => i.Vat).OrderBy(g => g.Key))
+            foreach (var vat in receipt.Items.Where(i => !i.Storned).GroupBy(i => i.Vat).OrderBy(g => g.Key))
                 Print(Line(string.Format(VatNames[vat.Key], VatPercent), Amount(vat.Sum(i => i.Tax))));
-            Print(Line("СНО", Taxation(rc.Taxation)));
+            Print(Line("СНО", Taxation(receipt.Taxation)));
             Print(Line("ФН " + Fn.Id, "ФД " + number));
             Print(Line("ФП " + sign, Clock.ToString("dd.MM.yy HH:mm")));
-            if (rc.FootLine.Length > 0)
-                Print(rc.FootLine);
+            if (receipt.FootLine.Length > 0)
+                Print(receipt.FootLine);
             End();
         }
 
