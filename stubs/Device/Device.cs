@@ -151,8 +151,7 @@ namespace Stand
                 case EcrCommand.SetTender:
                     {
                         byte i = TenderIndex(r);
-                        byte type = Check(r.ReadByte(), t => t <= 4);
-                        _tenderTypes[i] = type;
+                        _tenderTypes[i] = Check(r.ReadByte(), t => t <= 4);
                         _tenderNames[i] = ReadStr(r);
                     }
                     break;
