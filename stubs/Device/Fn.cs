@@ -226,8 +226,7 @@ namespace Stand
                             return FsAnswer.Unavailable;
                         DateTime dt = ReadDateTime(r);
                         byte[] regId = ReadExactly(r, 20);
-                        Registration reg = Current;
-                        Doc doc = Add(TagCloseFs, dt, Cp866.GetBytes(reg.TaxId).Concat(regId).ToArray());
+                        Doc doc = Add(TagCloseFs, dt, Cp866.GetBytes(Current.TaxId).Concat(regId).ToArray());
                         Phase = NoAck.Any() ? PostRegistred : Readonly;
                         w.Write(doc.Number);
                         w.Write(doc.Sign);
