@@ -105,34 +105,34 @@ namespace Draveren
             {
                 Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
                 g.DrawImage(image, rect, 0, 0, rect.Width, rect.Height, GraphicsUnit.Pixel);
-                BitmapData locker = bmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-                byte[] bufRGB = new byte[locker.Stride * bmp.Height];
-                Marshal.Copy(locker.Scan0, bufRGB, 0, bufRGB.Length);
-                bmp.UnlockBits(locker);
+                BitmapData rgbData = bmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                byte[] bufRGB = new byte[rgbData.Stride * bmp.Height];
+                Marshal.Copy(rgbData.Scan0, bufRGB, 0, bufRGB.Length);
+                bmp.UnlockBits(rgbData);
                 Bitmap bmpBWbuf = new Bitmap(bmp.Width, bmp.Height, PixelFormat.Format8bppIndexed);
                 ColorPalette bmpPalette = bmpBWbuf.Palette;
                 for (int i = 0; i <= 255; i++) bmpPalette.Entries[i] = Color.FromArgb(i, i, i);
                 bmpBWbuf.Palette = bmpPalette;
-                BitmapData locker2 = bmpBWbuf.LockBits(rect, ImageLockMode.WriteOnly, bmpBWbuf.PixelFormat);
-                byte[] bufBW = new byte[locker2.Stride * bmpBWbuf.Height];
-                for (int d = 0; d < bmpBWbuf.Height; d++)
+                BitmapData bwData = bmpBWbuf.LockBits(rect, ImageLockMode.WriteOnly, bmpBWbuf.PixelFormat);
+                byte[] bufBW = new byte[bwData.Stride * bmpBWbuf.Height];
+                for (int y = 0; y < bmpBWbuf.Height; y++)
                 {
-                    for (int c = 0; c < bmpBWbuf.Width; c++)
+                    for (int x = 0; x < bmpBWbuf.Width; x++)
                     {
-                        bufBW[d * locker2.Stride + c] =
-                            (byte)(bufRGB[d * locker.Stride + 3 * c] * 0.11 + bufRGB[d * locker.Stride + 3 * c + 1] * 0.59 +
-                                   bufRGB[d * locker.Stride + 3 * c + 2] * 0.30);
+                        bufBW[y * bwData.Stride + x] =
+                            (byte)(bufRGB[y * rgbData.Stride + 3 * x] * 0.11 + bufRGB[y * rgbData.Stride + 3 * x + 1] * 0.59 +
+                                   bufRGB[y * rgbData.Stride + 3 * x + 2] * 0.30);
                     }
                 }
-                Marshal.Copy(bufBW, 0, locker2.Scan0, bufBW.Length);
-                bmpBWbuf.UnlockBits(locker2);
-                BitmapData locker3 = bmpBWbuf.LockBits(new Rectangle(0, 0, bmpBWbuf.Width, bmpBWbuf.Height), ImageLockMode.ReadWrite, bmpBWbuf.PixelFormat);
-                int len = locker3.Stride * locker3.Height;
+                Marshal.Copy(bufBW, 0, bwData.Scan0, bufBW.Length);
+                bmpBWbuf.UnlockBits(bwData);
+                BitmapData modData = bmpBWbuf.LockBits(new Rectangle(0, 0, bmpBWbuf.Width, bmpBWbuf.Height), ImageLockMode.ReadWrite, bmpBWbuf.PixelFormat);
+                int len = modData.Stride * modData.Height;
                 modBitmap = new byte[len];
-                Marshal.Copy(locker3.Scan0, modBitmap, 0, len);
-                bmpWidth = locker3.Width;
-                bmpStride = locker3.Stride;
-                bmpBWbuf.UnlockBits(locker3);
+                Marshal.Copy(modData.Scan0, modBitmap, 0, len);
+                bmpWidth = modData.Width;
+                bmpStride = modData.Stride;
+                bmpBWbuf.UnlockBits(modData);
                 bmpBWbuf.Dispose();
            }
             return PrepPrtData(modBitmap, bmpStride, bmpWidth, out prtWidth); 
