@@ -11,7 +11,7 @@ namespace Draveren.Automation
     /// Advanced Function Syntax
     /// </summary>
 
-	#region Iit
+	#region Init
 
 	[Cmdlet(VerbsCommon.Open, "Draveren")]
     public class OpenDraveren : Cmdlet
