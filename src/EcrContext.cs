@@ -1,4 +1,3 @@
-
 namespace Draveren
 {
     public abstract class EcrContext : FfdDependency

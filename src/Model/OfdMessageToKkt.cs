@@ -1,4 +1,3 @@
-
 namespace Draveren.Model
 {
     #region OFD-Related messages
